@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace PPCServerAndroid
+{
+    [DataContract]
+    public class FactureContainerDescription
+    {
+        [DataMember]
+        public int DescriptionId { get; set; }
+    }
+}

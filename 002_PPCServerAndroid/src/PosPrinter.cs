@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace PPCServerAndroid
+{
+    [DataContract]
+    public class PosPrinter
+    {
+        [DataMember]
+        public string Name { get; set; }
+    }
+}
