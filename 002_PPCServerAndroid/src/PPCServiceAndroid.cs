@@ -1,8 +1,8 @@
 using PPCServerAndroid.BaseClasses;
 using PPCServerWCFService;
 using PPCServerWCFService.BaseClasses;
-using PPCServerWCFService.BaseClasses.DataSetBankPos;
-using PPCServerWCFService.BaseClasses.DatasetTable;
+using static PPCServerWCFService.BaseClasses.DataSetBankPos;
+using static PPCServerWCFService.BaseClasses.DatasetTable;
 using Zennenex.LicenseManager.Client.Business;
 using Zennenex.POS.Model.Sales.EntityModels;
 using Zennenex.POS.SettingController.Business;
@@ -20,7 +20,7 @@ namespace PPCServerAndroid
         public User Login(string deviceId, string username, string password)
         {
             CheckLicense(deviceId);
-            DatasetUser DsUser = (new PPCWCFService()).Login(username, password);
+            DatasetUser DsUser = (new PPCWCFService(null)).Login(username, password);
             User u = null;
             if (DsUser.USERS.Count > 0)
             {
@@ -41,7 +41,7 @@ namespace PPCServerAndroid
         public TableCategoryCollection GetTableInfo(string deviceId, int tableCategory = 0)
         {
             TableCategoryCollection tcc = new TableCategoryCollection();
-            DatasetTable dsTable = (new PPCWCFService()).GetTableInfo();
+            DatasetTable dsTable = (new PPCWCFService(null)).GetTableInfo();
             foreach (DatasetTable.FACTURE_OUTPUT_KINDRow dsKind in dsTable.FACTURE_OUTPUT_KIND)
             {
                 if (tableCategory == 0 || dsKind.FACTURE_OUTPUT_KIND_ID == tableCategory)
@@ -64,7 +64,7 @@ namespace PPCServerAndroid
 
         public BankCollection GetBanks(string deviceId)
         {
-            DataSetBankPOS dsBankPOS = (new PPCWCFService()).GetBankPOS();
+            DataSetBankPos dsBankPOS = (new PPCWCFService(null)).GetBankPOS();
             BankCollection bankCollection = new BankCollection();
             foreach (BANK_POSRow bankPOSRow in dsBankPOS.BANK_POS)
             {
@@ -80,7 +80,7 @@ namespace PPCServerAndroid
         public Int32 GetTableStatus(string deviceId, int tableID)
         {
 
-            return (new PPCWCFService()).GetTableStatus(tableID);
+            return (new PPCWCFService(null)).GetTableStatus(tableID);
         }
 
 
@@ -88,7 +88,7 @@ namespace PPCServerAndroid
         public Menu GetMenu(string deviceId)
         {
             Menu m = new Menu();
-            DatasetMenu dsMenu = (new PPCWCFService()).GetMenu();
+            DatasetMenu dsMenu = (new PPCWCFService(null)).GetMenu();
 
             foreach (PPCServerWCFService.BaseClasses.DatasetMenu.WARE_CATEGORYRow dsWareCat in dsMenu.WARE_CATEGORY)
             {
@@ -136,7 +136,7 @@ namespace PPCServerAndroid
             try
             {
                 PPCServerAndroid.BaseClasses.Image Images = null;
-                DatasetMenu.IMAGESRow dsWareImage = dsWareImage = (new PPCWCFService()).GetImage(imageId).IMAGES.FirstOrDefault();
+                DatasetMenu.IMAGESRow dsWareImage = dsWareImage = (new PPCWCFService(null)).GetImage(imageId).IMAGES.FirstOrDefault();
 
                 if (dsWareImage != null)
                 {
@@ -160,7 +160,7 @@ namespace PPCServerAndroid
         {
             try
             {                
-                List<Zennenex.POS.Model.Sales.EntityModels.Facture> RetFactures = new PPCWCFService().GetMemberSummaryLastOrder(memberId, index, take);
+                List<Zennenex.POS.Model.Sales.EntityModels.Facture> RetFactures = new PPCWCFService(null).GetMemberSummaryLastOrder(memberId, index, take);
                 return FetchFactureFromSalesEntityModelsFacture(RetFactures);
             }
             catch (Exception ex)
@@ -172,37 +172,37 @@ namespace PPCServerAndroid
 
         public Facture GetFactureByID(string deviceId, int factureID)
         {           
-            DatasetFacture dsFacture = new PPCWCFService().GetFactureByID(factureID);
+            DatasetFacture dsFacture = new PPCWCFService(null).GetFactureById(factureID).DatasetFacture;
             return FetchFactureFromDatasetFacture(dsFacture);          
 
         }
 
         public List<PPCServerAndroid.BaseClasses.Member> SearchMembersWithPaging(string SearchText)
         {
-            DataSetMember dsMember = new PPCWCFService().SearchMembersWithPaging(SearchText);
+            DataSetMember dsMember = new PPCWCFService(null).SearchMembersWithPaging(SearchText);
             return FetchMemberFromDatasetMember(dsMember);
         }
 
         public Int32 GetMemberIdByMobileMember(string mobileMember)
         {
-            return new PPCWCFService().GetMemberIdByMobileMember(mobileMember);
+            return new PPCWCFService(null).GetMemberIdByMobileMember(mobileMember);
         }
 
         public bool ChangingMemberByTableID(int tableID, int memberId)
         {
-            return new PPCWCFService().ChangingMemberByTableID(tableID, memberId);
+            return new PPCWCFService(null).ChangeMemberByTableId(tableID, memberId) != null;
         }
         
         public Facture GetFactureByTableID(string deviceId, int tableID)
         {
-            DatasetFacture dsFacture = new PPCWCFService().GetFactureByTableID(tableID);
+            DatasetFacture dsFacture = new PPCWCFService(null).GetFactureByTableId(tableID).DatasetFacture;
             return FetchFactureFromDatasetFacture(dsFacture);
         }
 
         public bool SaveFacture(string deviceId, Facture factureInfo, bool isEdited)
         {
             DatasetFacture dsFacture = FetchDatasetFactureFromFacture(factureInfo);
-            PPCWCFService srv = new PPCWCFService();
+            PPCWCFService srv = new PPCWCFService(new Zennenex.POS.NewBusiness.Security.Session { UserId = factureInfo.UserId });
 
             string facturesFinishedWare;
             if (isEdited)
@@ -225,7 +225,7 @@ namespace PPCServerAndroid
             }
 
             if (Services.CurrentSettings.ShowWPFConsole)
-                retValue = srv.SaveFactureForNewConsole(dsFacture, isEdited);
+                retValue = srv.SaveFactureForNewConsole(dsFacture, isEdited, isEdited ? Guid.Empty : srv.ChangeTableToken(factureInfo.TableId))[0].IsSaved;
             else
                 retValue = srv.SaveFacture(dsFacture, isEdited);
 
@@ -349,7 +349,7 @@ namespace PPCServerAndroid
                 factureInfo.Description = "";
 
             dsFacture.FACTURE.AddFACTURERow(factureInfo.Description, factureInfo.TableId, factureInfo.UserId, factureInfo.DampingPercent, factureInfo.DampingPrice, factureInfo.TotalPrice,
-                                            factureInfo.TotalPrint, factureInfo.FactureSourceType ?? 0, factureInfo.CreateDate);
+                                            factureInfo.TotalPrint, factureInfo.FactureSourceType ?? 0, factureInfo.CreateDate, 0, "", 0, 1, 1, null);
 
             dsFacture.FACTURE[0].FACTURE_ID = factureInfo.Id;
             int rowCounter = 0;
@@ -384,7 +384,7 @@ namespace PPCServerAndroid
         private int? AddNewMember(Facture factureInfo)
         {
             DataSetMember dsmember = new DataSetMember();
-            PPCWCFService srv = new PPCWCFService();
+            PPCWCFService srv = new PPCWCFService(null);
 
 
             int memberId = GetMemberIdByMobileMember(factureInfo.Mobile.Trim());
@@ -402,7 +402,7 @@ namespace PPCServerAndroid
         {
             ReservationCollection rs = new ReservationCollection();
 
-            DatasetReservation dsReservations = new PPCWCFService().GetReservations();
+            DatasetReservation dsReservations = new PPCWCFService(null).GetReservations();
             foreach (DatasetReservation.ReservationRow reserveItem in dsReservations.Reservation)
             {
                 PPCServerAndroid.BaseClasses.Reservation reserveDetail = new PPCServerAndroid.BaseClasses.Reservation { Id = reserveItem.RESERVATION_ID, ReserverName = reserveItem.RESERVATION_RESERVER_NAME_VC, GuestNumber = reserveItem.RESERVATION_GUEST_COUNT_IN };
@@ -415,48 +415,48 @@ namespace PPCServerAndroid
 
         public bool BindFactureToReserve(string deviceId, int factureID, int reserveID)
         {
-            return new PPCWCFService().BindFactureToReserve(factureID, reserveID);
+            return new PPCWCFService(null).BindFactureToReserve(factureID, reserveID);
         }
 
         public bool PrintAndPayOffFacture(string deviceId, int tableID, bool doPrint, bool doPayoff, int userId, int bankId, string printerName, int bankPOSPrice)
         {
-            return new PPCWCFService().PrintAndPayOffFacture(tableID, doPrint, doPayoff, userId, bankId, printerName, bankPOSPrice);
+            return new PPCWCFService(null).PrintAndPayOffFacture(tableID, doPrint, doPayoff, userId, bankId, printerName, bankPOSPrice, null);
         }
 
         public bool PrintOrder(string deviceId, int tableID, bool isEdited)
         {
-            return new PPCWCFService().PrintOrder(tableID, isEdited);
+            return new PPCWCFService(null).PrintOrder(tableID, isEdited, null);
         }
 
         public bool ChangeTableOfFacture(string deviceId, int factureID, int tableID)
         {
-            return new PPCWCFService().ChangeTableOfFacture(factureID, tableID);
+            return new PPCWCFService(null).ChangeTableOfFacture(factureID, tableID);
         }
 
         public bool AreYouAlive(string deviceId, string ppcName)
         {
-            return new PPCWCFService().AreYouAlive(ppcName);
+            return new PPCWCFService(null).AreYouAlive(ppcName);
         }
 
         public PpcSetting GetSettings(string deviceId, int userId)
         {
-            return new PPCWCFService().GetSettings(userId);
+            return new PPCWCFService(null).GetSettings(userId);
         }
 
         public string AreWaresAvailable(string deviceId, Facture factureInfo, bool isEdited)
         {
             DatasetFacture dsFacture = FetchDatasetFactureFromFacture(factureInfo);
-            return new PPCWCFService().AreWaresAvailable(dsFacture, isEdited);
+            return new PPCWCFService(null).AreWaresAvailable(dsFacture, isEdited);
         }
 
         public bool SendMessageForWaiter(int tableId, string message)
         {
-            return new PPCWCFService().SendMessageForWaiter(tableId, message);
+            return new PPCWCFService(null).SendMessageForWaiter(tableId, message);
         }
 
         public MessageTable GetMessageFromCustomer(int tableId)
         {
-                string message = new PPCWCFService().GetMessageFromCustomer(tableId);
+                string message = new PPCWCFService(null).GetMessageFromCustomer(tableId);
                 if (message == null)
                     return null;
 
@@ -465,14 +465,14 @@ namespace PPCServerAndroid
 
         public bool ReceivedMessage(int tableId, bool isReceived)
         {            
-            return new PPCWCFService().ReceivedMessage(tableId, isReceived);
+            return new PPCWCFService(null).ReceivedMessage(tableId, isReceived);
         }
 
 
         public PosPrinterCollection GetPrintersName()
         {
             PosPrinterCollection pc = new PosPrinterCollection();
-            List<string> printerList = new PPCWCFService().GetPrintersName();
+            List<string> printerList = new PPCWCFService(null).GetPrintersName();
             pc.Printers = printerList.Select(p => new PosPrinter() { Name = p }).ToList();
             return pc;
         }

@@ -5,9 +5,10 @@ using System.Reflection;
 using Zennenex.POS.BusinessLogic.Console.Invoice;
 using Zennenex.POS.Members.Business;
 using Zennenex.POS.Model.Members.EntityModels;
-using Zennenex.POS.SettingController.Business.Services;
+using static Zennenex.POS.SettingController.Business.Services;
 using Zennenex.RabbitMQ.Sender.DTO;
 using Zennenex.Utility;
+using LogManager = Zennenex.Utility.LogManager;
 using PPCServerWCFService.BaseClasses;
 
 namespace PPCServerWCFService

@@ -256,6 +256,8 @@ namespace PPCServerWCFService
 	                ISNULL(f.FACTURE_DESCRIPTION_VC, '') FACTURE_DESCRIPTION_VC, 
 	                f.FACTURE_OUTPUT_ID,
                     f.FACTURE_TOTAL_PRICE_IN,
+                    ISNULL(f.FACTURE_DAMPING_IN,0) as FACTURE_DAMPING_IN,
+                    ISNULL(f.FACTURE_DAMPING_PRICE_IN,0) as FACTURE_DAMPING_PRICE_IN,
                     ISNULL(f.FACTURE_Total_PRINT_NO_IN,0) as FACTURE_Total_PRINT_NO_IN,
                     ISNULL(f.FACTURE_LAST_PRINT_NO_IN,0) as FACTURE_LAST_PRINT_NO_IN,
                     ISNULL(f.SOURCE_TYPE_ID,0) as SOURCE_TYPE_ID,

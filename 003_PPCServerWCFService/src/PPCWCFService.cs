@@ -30,6 +30,7 @@ using Zennenex.Utility.LogManager;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
+using PrintController = Zennenex.POS.PrintController.PrintController;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -970,6 +971,7 @@ namespace PPCServerWCFService
             try
             {
                 var model = PPCServerDatalayer.CreateMessageForWaiter(tableId, message);
+                AddToTableXMLFile(tableId, message);
                 var listUserId = GetUserIdTableCategoriesForWaiters(tableId);
                 foreach (var userId in listUserId)
                 {
@@ -1301,6 +1303,26 @@ namespace PPCServerWCFService
         public DatasetUser GetUsers()
         {
             return PPCServerDatalayer.GetUsers();
+        }
+
+        /// <summary>
+        /// The user whose user name and password match, as one USERS row; no row when none does.
+        /// </summary>
+        public DatasetUser Login(string username, string password)
+        {
+            DatasetUser ds = new DatasetUser();
+            Session session = SecurityService.Login(username, password);
+            if (session != null)
+            {
+                _session = session;
+                DatasetUser.USERSRow row = ds.USERS.NewUSERSRow();
+                row.USERS_ID = session.UserId;
+                row.USERS_NAME_VC = session.UserName;
+                if (session.FullName != null)
+                    row.USERS_FULL_NAME_VC = session.FullName;
+                ds.USERS.AddUSERSRow(row);
+            }
+            return ds;
         }
 
 		///<inheritdoc/>

@@ -1,10 +1,12 @@
 using System.Data;
+using System;
 using FacturePrices;
+using Zennenex.POS.SettingController.Business;
 using Xunit;
 
 namespace BackEnd.Tests
 {
-    [Collection("FacturePrices")]
+    [Collection("Database")]
     public class FacturePricesTests
     {
         private readonly DataTable factures = new DataTable(), lines = new DataTable(), options = new DataTable();
@@ -106,6 +108,46 @@ namespace BackEnd.Tests
 
             Assert.Equal(expected, prices.FactureTotalPrice);
             Assert.Equal(expected - total, prices.FactureRoundAmount);
+        }
+    
+        [Fact]
+        public void StoredStepsEqualTheInMemoryBreakdown()
+        {
+            DatabaseFixture.SetSetting(PostSymbolsEnum.RoundFacturePrice, "yes");
+            DatabaseFixture.SetSetting(PostSymbolsEnum.RoundFacturePriceTo, "100");
+            int id = DatabaseFixture.Insert("INSERT INTO FACTURE (FACTURE_SERVICE_TAX_IN, FACTURE_DAMPING_IN, FACTURE_TAX_IN, FACTURE_EXTRA_PAYMENT_IN, FACTURE_DELIVERY_PAYMENT_IN) VALUES (10, 5, 9, 150, 50)");
+            int line = DatabaseFixture.Insert("INSERT INTO FACTURE_CONTAINER (FACTURE_ID, WARE_ID, FACTURE_CONTAINER_WARE_QUANTITY_VC, FACTURE_CONTAINER_WARE_PRICE_IN) VALUES (@p0, 1, -3, 1234)", id);
+            DatabaseFixture.Insert("INSERT INTO FACTURE_CONTAINER_DESCRIPTION (FACTURE_CONTAINER_ID, DESCRIPTION_ID, DESCRIPTION_PRICE_IN) VALUES (@p0, 1, 55)", line);
+            lines.Rows.Add(id, line, "3", 1234);
+            options.Rows.Add(line, 55);
+            var facture = factures.Rows.Add(id, 10, 5, 0, 9, 150, 50);
+
+            var computed = FacturePricesControler.GetFacturePrices(facture, lines.Select(), options.Select());
+            Assert.True(FacturePricesControler.RoundFacturePrice);
+            Assert.NotEqual(0, computed.FactureRoundAmount);
+
+            FacturePricesControler.SetFactureBasePriceInfo(id);
+            FacturePricesControler.SetFactureServiceTaxInfo(id);
+            FacturePricesControler.SetFactureDiscountInfo(id);
+            FacturePricesControler.SetFactureTaxInfo(id);
+            FacturePricesControler.SetFactureRoundPriceInfo(id);
+            AssertSamePrices(computed, FacturePricesControler.GetFacturePrices(id));
+            DatabaseFixture.Sql("UPDATE FACTURE SET FACTURE_TOTAL_PRICE_IN = 0, FACTURE_TAX_PRICE_IN = 0 WHERE FACTURE_ID = @p0", id);
+            FacturePricesControler.SetFacturePrice(id);
+            AssertSamePrices(computed, FacturePricesControler.GetFacturePrices(id));
+            Assert.Null(FacturePricesControler.GetFacturePrices(-5));
+
+            DatabaseFixture.SetSetting(PostSymbolsEnum.RoundFacturePriceTo, "abc");
+            var failure = Assert.Throws<Exception>(() => FacturePricesControler.SetFactureRoundPriceInfo(id));
+            Assert.Contains("Conversion failed", failure.Message);
+            DatabaseFixture.SetSetting(PostSymbolsEnum.RoundFacturePriceTo, "1");
+            DatabaseFixture.SetSetting(PostSymbolsEnum.RoundFacturePrice, "no");
+        }
+
+        private static void AssertSamePrices(FacturePrices.FacturePrices expected, FacturePrices.FacturePrices actual)
+        {
+            foreach (var property in typeof(FacturePrices.FacturePrices).GetProperties())
+                Assert.Equal(property.GetValue(expected), property.GetValue(actual));
         }
     }
 }

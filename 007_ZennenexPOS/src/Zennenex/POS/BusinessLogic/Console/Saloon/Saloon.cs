@@ -1,0 +1,16 @@
+using System;
+using Zennenex.RabbitMQ.Sender.DTO;
+
+namespace Zennenex.POS.BusinessLogic.Console.Saloon
+{
+    public static class Saloon
+    {
+        /// <summary>
+        /// Publishes a customer's message (or its removal) on a waiter's exchange.
+        /// </summary>
+        public static void PublishMessageForWaiter(MessageDto message, string exchangeName)
+        {
+            throw new NotImplementedException("issue 6: printing and broker");
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Zennenex.POS.Model.LegacyInventory.EntityModels
+{
+    /// <summary>
+    /// The stock of a ware in the legacy inventory. (The service imports this namespace.)
+    /// </summary>
+    public class WareInventory
+    {
+        public int WareId { get; set; }
+        public double Quantity { get; set; }
+    }
+}

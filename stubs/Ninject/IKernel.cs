@@ -1,0 +1,10 @@
+// Stands in for Ninject's IKernel: the container that bindings are made on and services come from.
+using System;
+
+namespace Ninject
+{
+    public interface IKernel : IServiceProvider, IDisposable
+    {
+        IBindingToSyntax<T> Bind<T>();
+    }
+}
