@@ -13,7 +13,7 @@ namespace BackEnd.Tests
 
     public class DatabaseFixture
     {
-        public const string ConnectionString = "Data Source=127.0.0.1,14330;Initial Catalog=POS;User ID=sa;Password=sa;Enlist=false;";
+        public static readonly string ConnectionString = "Data Source=127.0.0.1," + (Environment.GetEnvironmentVariable("SQL_PORT") ?? "14330") + ";Initial Catalog=POS;User ID=sa;Password=sa;Enlist=false;";
 
         public DatabaseFixture()
         {
