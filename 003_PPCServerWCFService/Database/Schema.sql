@@ -59,7 +59,16 @@ CREATE TABLE FACTURE_OUTPUT (
     FACTURE_OUTPUT_NAME_VC nvarchar(100) NULL,
     FACTURE_OUTPUT_DESCRIPTION_VC nvarchar(500) NULL,
     FACTURE_OUTPUT_ACTIVE_BL bit NULL DEFAULT 1,
-    FactureOutputState int NULL DEFAULT 0
+    FactureOutputState int NULL DEFAULT 0,
+    TableToken uniqueidentifier NULL
+)
+GO
+
+-- Waiters (FACTURE.FACTURE_OUTPUT_DELIVEREDBY_ID) and the user account behind each.
+CREATE TABLE GARCON (
+    GARCON_ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    GARCON_NAME_VC nvarchar(100) NULL,
+    USERS_ID int NOT NULL
 )
 GO
 
@@ -97,7 +106,7 @@ CREATE TABLE WARE (
     WARE_ACTIVE_BL bit NULL DEFAULT 1,
     UseFactureServiceTax bit NULL DEFAULT 1,
     UseFactureTax bit NULL DEFAULT 1,
-    TaxPercent float NULL,
+    TaxPercent float NULL DEFAULT 0,
     WARE_USE_WARE_TRANSACTION_BL bit NULL DEFAULT 0,
     WARE_AVAILABLE_QUANTITY_FL float NULL DEFAULT 0,
     WareStatus int NULL DEFAULT 1,

@@ -228,6 +228,8 @@ namespace PPCServerWCFService
                 {
                     factureId = id;
                     isSaved = true;
+                    Driver driver = null;
+                    Invoice.FactureUpdateTableStatus(new Facture { Id = id, FactureOutputId = factureInfo.FACTURE[0].FACTURE_OUTPUT_ID }, ref driver, false);
                 }
             }
             else
@@ -549,6 +551,7 @@ namespace PPCServerWCFService
                 else
                 {
                     model.UserId = Convert.ToInt32(factureInfo.FACTURE.Rows[0]["USERS_ID"]);
+                    model.DiscountPercent = Convert.ToInt32(factureInfo.FACTURE.Rows[0]["FACTURE_DAMPING_IN"]);
                     model.ServiceKind = ServiceType.InSaloon;
                     model.ExtraPaymentPrice = 0;
                     model.WareDefaultDiscountTotalPrice = 0;

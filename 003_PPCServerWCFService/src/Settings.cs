@@ -12,7 +12,11 @@ namespace PPCServerWCFService
         /// <summary>
         /// The printers invoices print on, comma-separated.
         /// </summary>
-        public static string FacturePrinterNames { get; set; }
+        public static string FacturePrinterNames
+        {
+            get { return Zennenex.POS.PrintController.PrintController.FacturePrinterNames; }
+            set { Zennenex.POS.PrintController.PrintController.FacturePrinterNames = value; }
+        }
 
         static Settings()
         {

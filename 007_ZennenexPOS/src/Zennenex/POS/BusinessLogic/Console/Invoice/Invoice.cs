@@ -15,7 +15,7 @@ namespace Zennenex.POS.BusinessLogic.Console.Invoice
     /// <summary>
     /// Sale invoices: reading, saving and their effect on the tables.
     /// </summary>
-    public static class Invoice
+    public static partial class Invoice
     {
         /// <summary>
         /// The invoices that match every given filter, newest first, page index of size take.
@@ -97,39 +97,54 @@ namespace Zennenex.POS.BusinessLogic.Console.Invoice
             return Convert.ToDateTime(Scalar("SELECT GETDATE()", null, null));
         }
 
-        public static void CreateNewInvoice(Facture facture)
-        {
-            throw new NotImplementedException("issue 5: orders");
-        }
-
-        public static void EditWithContainers(Facture newFacture, Facture originalInvoice, int userId, bool isWareInventoryControlEnabled)
-        {
-            throw new NotImplementedException("issue 5: orders");
-        }
-
-        public static Facture CalculateTotalPayment(Facture facture, bool calculateServiceTax, bool calculateTax)
-        {
-            throw new NotImplementedException("issue 5: orders");
-        }
-
-        public static bool WareInventoryCanUpdateInvoice(Facture facture, out string message, out bool hasLowInventoryWare)
-        {
-            throw new NotImplementedException("issue 5: orders");
-        }
-
+        /// <summary>
+        /// Keeps the invoice's table busy while the invoice is open (a TableServiceHistory row without
+        /// ExitTime) and frees it once paid off or deleted, closing its rows on other tables, then
+        /// stores the table's state. A delivery invoice's table changes only with changeDeliveryTableStatus.
+        /// </summary>
         public static FACTURE_OUTPUT FactureUpdateTableStatus(Facture facture, ref Driver driver, bool changeDeliveryTableStatus)
         {
-            throw new NotImplementedException("issue 6: printing and broker");
+            if (facture.FactureOutputId == null || (facture.ServiceKind != ServiceType.InSaloon && !changeDeliveryTableStatus)) return null;
+            using (var connection = new SqlConnection(ConnectionUtility.ConnectionString))
+            using (var command = new SqlCommand(@"
+UPDATE TableServiceHistory SET ExitTime = GETDATE() WHERE FactureId = @factureId AND ExitTime IS NULL AND (@isOpen = 0 OR FactureOutputId <> @tableId)
+IF @isOpen = 1 AND NOT EXISTS (SELECT * FROM TableServiceHistory WHERE FactureId = @factureId AND FactureOutputId = @tableId AND ExitTime IS NULL)
+    INSERT INTO TableServiceHistory (FactureOutputId, FactureId, EnterTime) VALUES (@tableId, @factureId, GETDATE())", connection))
+            {
+                command.Parameters.AddWithValue("@factureId", facture.Id);
+                command.Parameters.AddWithValue("@tableId", facture.FactureOutputId.Value);
+                command.Parameters.AddWithValue("@isOpen", facture.IsPaidOff != true && facture.IsDeleted != true ? 1 : 0);
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+            return UpdateTableState(facture.FactureOutputId.Value);
         }
 
+        /// <summary>
+        /// Stores a table's state (1 busy, 0 free) from its open TableServiceHistory rows; null for an unknown table.
+        /// </summary>
+        internal static FACTURE_OUTPUT UpdateTableState(int tableId)
+        {
+            object state = Scalar(@"UPDATE FACTURE_OUTPUT SET FactureOutputState = CASE WHEN EXISTS (SELECT * FROM TableServiceHistory
+    WHERE FactureOutputId = @tableId AND ExitTime IS NULL) THEN 1 ELSE 0 END WHERE FACTURE_OUTPUT_ID = @tableId
+SELECT FactureOutputState FROM FACTURE_OUTPUT WHERE FACTURE_OUTPUT_ID = @tableId", "@tableId", tableId);
+            return state == null ? null : new FACTURE_OUTPUT { FACTURE_OUTPUT_ID = tableId, FactureOutputState = Convert.ToInt32(state) };
+        }
+
+        /// <summary>
+        /// Tells the other consoles the table's state on the broker's table-status exchange.
+        /// </summary>
         public static void FacturePublishTableStatus(Facture facture, FACTURE_OUTPUT table)
         {
-            throw new NotImplementedException("issue 6: printing and broker");
+            if (table != null) Zennenex.RabbitMQ.Sender.Configuration.Publish(Zennenex.RabbitMQ.Sender.Configuration.TableStatusExchangeName, table);
         }
 
+        /// <summary>
+        /// Edited once the invoice has a saved earlier version (FACTURE_HISTORY), New otherwise.
+        /// </summary>
         public static OrderEditStatus GetOrderEditStatus(int factureId)
         {
-            throw new NotImplementedException("issue 6: printing and broker");
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM FACTURE_HISTORY WHERE FACTURE_ID = @id", "@id", factureId)) > 0 ? OrderEditStatus.Edited : OrderEditStatus.New;
         }
 
         /// <summary>
@@ -173,7 +188,7 @@ namespace Zennenex.POS.BusinessLogic.Console.Invoice
         /// <summary>
         /// One invoice with its member, rows, wares and row descriptions.
         /// </summary>
-        private static Facture LoadFacture(int id)
+        internal static Facture LoadFacture(int id)
         {
             const string sql = @"
 SELECT f.*, m.MEMBER_NAME_VC FROM FACTURE f LEFT JOIN MEMBER m ON m.MEMBER_ID = f.MEMBER_ID WHERE f.FACTURE_ID = @id

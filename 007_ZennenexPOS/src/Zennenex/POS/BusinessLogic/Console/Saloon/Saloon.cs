@@ -1,4 +1,3 @@
-using System;
 using Zennenex.RabbitMQ.Sender.DTO;
 
 namespace Zennenex.POS.BusinessLogic.Console.Saloon
@@ -10,7 +9,7 @@ namespace Zennenex.POS.BusinessLogic.Console.Saloon
         /// </summary>
         public static void PublishMessageForWaiter(MessageDto message, string exchangeName)
         {
-            throw new NotImplementedException("issue 6: printing and broker");
+            Zennenex.RabbitMQ.Sender.Configuration.Publish(exchangeName, message);
         }
     }
 }
