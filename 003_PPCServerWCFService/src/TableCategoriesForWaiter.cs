@@ -7,8 +7,8 @@ namespace PPCServerWCFService
     /// </summary>
     public class TableCategoriesForWaiter
     {
-        public int UserId { get; set; }
-        public List<int> TableCategoriesId { get; set; }
+        public int UserId { get; }
+        public List<int> TableCategoriesId { get; }
 
         public TableCategoriesForWaiter(int userId, List<int> tableCategoriesId)
         {

@@ -8,15 +8,12 @@ namespace Zennenex.LicenseManager.Client.Business
     {
         public static LicenseController Instance { get; } = new LicenseController();
 
-        public string ServerAddress { get; private set; }
-
         private LicenseController()
         {
         }
 
         public void Initialize(string serverAddress)
         {
-            ServerAddress = serverAddress;
         }
 
         public Response GetStatus()
@@ -29,14 +26,13 @@ namespace Zennenex.LicenseManager.Client.Business
             return Refuse();
         }
 
-        private Response Refuse()
+        private static Response Refuse()
         {
             return new Response
             {
                 StatusCode = StatusCode.Refused,
                 HasError = true,
-                Value = bool.FalseString,
-                Message = "The licence server refused the request (address: " + (ServerAddress ?? "not set") + ")."
+                Value = bool.FalseString
             };
         }
     }

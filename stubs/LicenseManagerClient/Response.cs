@@ -11,7 +11,6 @@ namespace Zennenex.LicenseManager.Client.Model
     {
         public StatusCode StatusCode { get; set; }
         public bool HasError { get; set; }
-        public string Message { get; set; }
         public string Value { get; set; }
     }
 }

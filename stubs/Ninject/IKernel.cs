@@ -3,7 +3,7 @@ using System;
 
 namespace Ninject
 {
-    public interface IKernel : IServiceProvider, IDisposable
+    public interface IKernel : IServiceProvider
     {
         IBindingToSyntax<T> Bind<T>();
     }

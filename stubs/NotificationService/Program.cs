@@ -12,9 +12,6 @@ namespace NotificationService
     public interface IFactureUpdateNotificationServiceServer
     {
         [OperationContract]
-        void RegisterForUpdates(string clientAddress);
-
-        [OperationContract]
         void PublishUpdate(int factureId);
     }
 
@@ -28,18 +25,9 @@ namespace NotificationService
             this.recordFile = recordFile;
         }
 
-        public void RegisterForUpdates(string clientAddress)
-        {
-            Record("register " + clientAddress);
-        }
-
         public void PublishUpdate(int factureId)
         {
-            Record("update " + factureId);
-        }
-
-        private void Record(string line)
-        {
+            string line = "update " + factureId;
             Console.WriteLine(line);
             File.AppendAllText(recordFile, line + Environment.NewLine);
         }

@@ -44,5 +44,18 @@ namespace BackEnd.Tests
             Sql("DELETE SETTINGS WHERE SETTING_ID = @p0; INSERT INTO SETTINGS (SETTING_ID, SETTING_VALUE_VC) VALUES (@p0, @p1)", (int)id, value);
             PPCMonitor.Program.Configure(ConnectionString);
         }
+
+        /// <summary>Runs the test with the setting stored, then restores the setting as it was.</summary>
+        public static void WithSetting(Zennenex.POS.SettingController.Business.PostSymbolsEnum id, string value, Action test)
+        {
+            object old = Sql("SELECT SETTING_VALUE_VC FROM SETTINGS WHERE SETTING_ID = @p0", (int)id);
+            SetSetting(id, value);
+            try { test(); }
+            finally
+            {
+                if (old == null) { Sql("DELETE SETTINGS WHERE SETTING_ID = @p0", (int)id); PPCMonitor.Program.Configure(ConnectionString); }
+                else SetSetting(id, old as string);
+            }
+        }
     }
 }

@@ -54,18 +54,6 @@ namespace BackEnd.Tests
             throw new Exception("no PDF shows " + string.Join(", ", texts));
         }
 
-        public static void WithSetting(PostSymbolsEnum id, string value, Action action)
-        {
-            object old = Sql("SELECT SETTING_VALUE_VC FROM SETTINGS WHERE SETTING_ID = @p0", (int)id);
-            SetSetting(id, value);
-            try { action(); }
-            finally
-            {
-                if (old == null) { Sql("DELETE SETTINGS WHERE SETTING_ID = @p0", (int)id); PPCMonitor.Program.Configure(ConnectionString); }
-                else SetSetting(id, (string)old);
-            }
-        }
-
         [Fact]
         public void PrintAndPayOffFacture_PrintsTheInvoice_SettlesIt_AndFreesTheTable()
         {

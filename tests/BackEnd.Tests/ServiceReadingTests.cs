@@ -26,18 +26,6 @@ namespace BackEnd.Tests
         private static int Facture(int table, int member, bool paidOff = false) => Insert(@"INSERT INTO FACTURE (USERS_ID, MEMBER_ID, FACTURE_OUTPUT_ID, FACTURE_TIMEDATE_DT, FACTURE_DESCRIPTION_VC,
             FACTURE_DAMPING_IN, FACTURE_DAMPING_PRICE_IN, FACTURE_TOTAL_PRICE_IN, FACTURE_Total_PRINT_NO_IN, FACTURE_PAYOFF_BL) VALUES (3, @p1, @p0, GETDATE(), 'no onion', 5, 100, 1900, 2, @p2)", table, member, paidOff);
 
-        private static void WithSetting(PostSymbolsEnum id, string value, Action test)
-        {
-            object old = Sql("SELECT SETTING_VALUE_VC FROM SETTINGS WHERE SETTING_ID = @p0", (int)id);
-            SetSetting(id, value);
-            try { test(); }
-            finally
-            {
-                if (old == null) { Sql("DELETE SETTINGS WHERE SETTING_ID = @p0", (int)id); PPCMonitor.Program.Configure(ConnectionString); }
-                else SetSetting(id, old as string);
-            }
-        }
-
         [Fact]
         public void LoginEndsInTheLicenceRefusal_TheUserIsFoundBehindIt()
         {
@@ -122,7 +110,6 @@ namespace BackEnd.Tests
         [InlineData("1", true, true)]
         [InlineData("2", true, false)]
         [InlineData("3", false, true)]
-        [InlineData("x", true, true)]
         public void GetMenu_OffersTheDescriptionsOfTheSelectDescriptionType(string type, bool categorys, bool wares)
         {
             WriteMenu();

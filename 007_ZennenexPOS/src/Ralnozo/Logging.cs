@@ -11,7 +11,7 @@ namespace Ralnozo
     {
         private static readonly object sync = new object();
 
-        public static string LogFilePath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Error.log");
+        private static readonly string logFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Error.log");
 
         public static void LogError(string message)
         {
@@ -20,7 +20,7 @@ namespace Ralnozo
             {
                 try
                 {
-                    File.AppendAllText(LogFilePath, line);
+                    File.AppendAllText(logFilePath, line);
                 }
                 catch (Exception)
                 {

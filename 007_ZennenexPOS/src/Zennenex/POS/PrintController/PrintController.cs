@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Text;
 using Zennenex.POS.BusinessLogic.Console.Order;
 using Zennenex.POS.PrintController.Strategies;
 using Zennenex.POS.SettingController.Business;
-using Zennenex.Utility;
 using Invoice = Zennenex.POS.BusinessLogic.Console.Invoice.Invoice;
 
 namespace Zennenex.POS.PrintController
@@ -68,7 +66,7 @@ namespace Zennenex.POS.PrintController
         public void NotifyKitchenOnChangedTable(bool isDirectPrint)
         {
             var facture = Invoice.LoadFacture(context.FactureId) ?? throw new Exception("سفارش موجود نمی باشد");
-            object from = Scalar(@"SELECT TOP 1 FactureOutputId FROM TableServiceHistory
+            object from = Invoice.Scalar(@"SELECT TOP 1 FactureOutputId FROM TableServiceHistory
 WHERE FactureId = @id AND ExitTime IS NOT NULL ORDER BY ExitTime DESC, Id DESC", "@id", facture.Id);
             var lines = new List<string> { "TABLE CHANGED", $"Invoice {facture.Id}",
                 $"From: {GetTableName(from == null ? (int?)null : Convert.ToInt32(from))}", $"To: {GetTableName(facture.FactureOutputId)}" };
@@ -85,7 +83,7 @@ WHERE FactureId = @id AND ExitTime IS NOT NULL ORDER BY ExitTime DESC, Id DESC",
 
         internal static string GetTableName(int? tableId)
         {
-            return tableId == null ? "" : Scalar("SELECT FACTURE_OUTPUT_NAME_VC FROM FACTURE_OUTPUT WHERE FACTURE_OUTPUT_ID = @id", "@id", tableId) as string ?? "";
+            return tableId == null ? "" : Invoice.Scalar("SELECT FACTURE_OUTPUT_NAME_VC FROM FACTURE_OUTPUT WHERE FACTURE_OUTPUT_ID = @id", "@id", tableId) as string ?? "";
         }
 
         private static void Print(string printerNames, string documentName, List<string> lines)
@@ -108,17 +106,6 @@ WHERE FactureId = @id AND ExitTime IS NOT NULL ORDER BY ExitTime DESC, Id DESC",
                     };
                     document.Print();
                 }
-            }
-        }
-
-        private static object Scalar(string sql, string parameter, object value)
-        {
-            using (var connection = new SqlConnection(ConnectionUtility.ConnectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                command.Parameters.AddWithValue(parameter, value);
-                connection.Open();
-                return command.ExecuteScalar();
             }
         }
     }

@@ -20,7 +20,7 @@ namespace Zennenex.POS.NewBusiness.Sale
                 command.Parameters.AddWithValue("@id", id);
                 connection.Open();
                 object userId = command.ExecuteScalar();
-                return userId == null ? null : new Waiter { Id = id, UserId = Convert.ToInt32(userId) };
+                return userId == null ? null : new Waiter { UserId = Convert.ToInt32(userId) };
             }
         }
     }

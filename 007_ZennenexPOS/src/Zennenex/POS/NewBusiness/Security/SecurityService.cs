@@ -36,7 +36,7 @@ namespace Zennenex.POS.NewBusiness.Security
             if (session == null)
                 return;
             lock (sessions)
-                sessions.RemoveAll(s => s == session || s.UserId == session.UserId);
+                sessions.RemoveAll(s => s.UserId == session.UserId);
         }
 
         /// <summary>

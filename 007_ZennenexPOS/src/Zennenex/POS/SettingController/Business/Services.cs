@@ -19,7 +19,6 @@ namespace Zennenex.POS.SettingController.Business
                     LoadSettings();
                 return currentSettings;
             }
-            set { currentSettings = value; }
         }
 
         public static PosAccountingSettings AccountingSettings
@@ -30,7 +29,6 @@ namespace Zennenex.POS.SettingController.Business
                     LoadSettings();
                 return accountingSettings;
             }
-            set { accountingSettings = value; }
         }
 
         public static void LoadSettings()

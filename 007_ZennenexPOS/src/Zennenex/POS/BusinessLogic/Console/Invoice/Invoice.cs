@@ -161,20 +161,20 @@ SELECT FactureOutputState FROM FACTURE_OUTPUT WHERE FACTURE_OUTPUT_ID = @tableId
             {
                 Execute("KITCHEN_MONITOR_FACTURE_UPDATED", factureId);
             }
+        }
 
-            private static void Execute(string procedure, int factureId)
+        private static void Execute(string procedure, int factureId)
+        {
+            using (var connection = new SqlConnection(ConnectionUtility.ConnectionString))
+            using (var command = new SqlCommand(procedure, connection) { CommandType = CommandType.StoredProcedure })
             {
-                using (var connection = new SqlConnection(ConnectionUtility.ConnectionString))
-                using (var command = new SqlCommand(procedure, connection) { CommandType = CommandType.StoredProcedure })
-                {
-                    command.Parameters.AddWithValue("@FACTURE_ID", factureId);
-                    connection.Open();
-                    command.ExecuteNonQuery();
-                }
+                command.Parameters.AddWithValue("@FACTURE_ID", factureId);
+                connection.Open();
+                command.ExecuteNonQuery();
             }
         }
 
-        private static object Scalar(string sql, string parameter, object value)
+        internal static object Scalar(string sql, string parameter, object value)
         {
             using (var connection = new SqlConnection(ConnectionUtility.ConnectionString))
             using (var command = new SqlCommand(sql, connection))

@@ -169,15 +169,7 @@ SELECT SCOPE_IDENTITY()", connection);
             }
             FacturePricesControler.SetFacturePrice(facture.Id);
             if (Services.CurrentSettings.IsWareInventoryActive && controlInventory)
-            {
-                using (var connection = new SqlConnection(ConnectionUtility.ConnectionString))
-                using (var command = new SqlCommand(isEdited ? "WARE_INVENTORY_PROCESS_FACTURE_UPDATE" : "WARE_INVENTORY_PROCESS_FACTURE_INSERT", connection) { CommandType = CommandType.StoredProcedure })
-                {
-                    command.Parameters.AddWithValue("@FACTURE_ID", facture.Id);
-                    connection.Open();
-                    command.ExecuteNonQuery();
-                }
-            }
+                Execute(isEdited ? "WARE_INVENTORY_PROCESS_FACTURE_UPDATE" : "WARE_INVENTORY_PROCESS_FACTURE_INSERT", facture.Id);
             var saved = LoadFacture(facture.Id);
             facture.Date = saved.Date;
             facture.TotalPrice = saved.TotalPrice;

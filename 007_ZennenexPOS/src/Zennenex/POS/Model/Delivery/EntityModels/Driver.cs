@@ -5,6 +5,5 @@ namespace Zennenex.POS.Model.Delivery.EntityModels
     /// </summary>
     public class Driver
     {
-        public int Id { get; set; }
     }
 }

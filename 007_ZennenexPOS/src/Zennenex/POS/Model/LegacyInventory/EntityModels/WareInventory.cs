@@ -5,7 +5,5 @@ namespace Zennenex.POS.Model.LegacyInventory.EntityModels
     /// </summary>
     public class WareInventory
     {
-        public int WareId { get; set; }
-        public double Quantity { get; set; }
     }
 }

@@ -5,7 +5,6 @@ namespace Zennenex.POS.Model.Sales.EntityModels
     /// </summary>
     public class Waiter
     {
-        public int Id { get; set; }
         public int UserId { get; set; }
     }
 }

@@ -5,7 +5,6 @@ namespace Zennenex.POS.Model.Sales.Enums
     /// </summary>
     public enum FactureSourceType
     {
-        Cachier = 1,
-        DigitalMenu = 7
+        Cachier = 1
     }
 }
