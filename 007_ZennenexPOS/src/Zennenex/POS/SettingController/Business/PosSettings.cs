@@ -30,6 +30,7 @@ namespace Zennenex.POS.SettingController.Business
         public int DateBasedDiscountPercent { get; set; }
         public SelectDescriptionType SelectDescriptionType { get; set; } = SelectDescriptionType.All;
         public bool IsWareInventoryActive { get; set; }
+        public bool CanSaleFinishedWaresInPPCWCF { get; set; } = true;
         public int ResetFactureIdHour { get; set; }
         public int ResetFactureFirstNumber { get; set; } = 1;
         public bool RoundFacturePrice { get; set; }
@@ -58,6 +59,7 @@ namespace Zennenex.POS.SettingController.Business
             s.DateBasedDiscountToDate = Date(values, PostSymbolsEnum.DateBasedDiscountToDate, s.DateBasedDiscountToDate);
             s.DateBasedDiscountPercent = Number(values, PostSymbolsEnum.DateBasedDiscountPercent, s.DateBasedDiscountPercent);
             s.IsWareInventoryActive = Flag(values, PostSymbolsEnum.IsWareInventoryActive, s.IsWareInventoryActive);
+            s.CanSaleFinishedWaresInPPCWCF = Flag(values, PostSymbolsEnum.CanSaleFinishedWaresInPPCWCF, s.CanSaleFinishedWaresInPPCWCF);
             s.ResetFactureIdHour = Number(values, PostSymbolsEnum.ResetFactureIdHour, s.ResetFactureIdHour);
             s.ResetFactureFirstNumber = Number(values, PostSymbolsEnum.ResetFactureFirstNumber, s.ResetFactureFirstNumber);
             s.RoundFacturePrice = Flag(values, PostSymbolsEnum.RoundFacturePrice, s.RoundFacturePrice);

@@ -6,7 +6,6 @@ using FacturePrices;
 using Zennenex.POS.Model.Delivery.EntityModels;
 using Zennenex.POS.Model.Sales.EntityModels;
 using Zennenex.POS.SettingController.Business;
-using Zennenex.POS.SettingController.Data;
 using Zennenex.Utility;
 
 namespace Zennenex.POS.BusinessLogic.Console.Invoice
@@ -103,8 +102,7 @@ SELECT SCOPE_IDENTITY()", "@kind", 1));
                 }
             }
             if (message == "") return true;
-            new SettingRepository().GetAllValues().TryGetValue((int)PostSymbolsEnum.CanSaleFinishedWaresInPPCWCF, out string canSale);
-            hasLowInventoryWare = (canSale ?? "").Trim().ToLower() != "no";
+            hasLowInventoryWare = Services.CurrentSettings.CanSaleFinishedWaresInPPCWCF;
             return hasLowInventoryWare;
         }
 
