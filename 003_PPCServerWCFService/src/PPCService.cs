@@ -18,7 +18,8 @@ namespace PPCServerWCFService {
     /// </summary>
     public enum SelectDescriptionType { AllDescriptions = 1, WareCategoryDescriptions, WareDescriptions };
     /// <summary>
-    /// WCF publishes only the members marked [OperationContract], each under its method name.
+    /// WCF publishes only the members marked [OperationContract], each under its method name or
+    /// the Name the attribute gives (the two Logout overloads need two names).
     /// </summary>
     [ServiceContract]
     public interface IPPCService {
@@ -31,7 +32,7 @@ namespace PPCServerWCFService {
         [OperationContract]
         List<QueueName> GetQueueNames();
 
-        [OperationContract]
+        [OperationContract(Name = "LogoutUser")]
         bool Logout(string username, string password);
         [OperationContract]
         bool Logout();

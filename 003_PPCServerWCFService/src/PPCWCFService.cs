@@ -507,7 +507,7 @@ namespace PPCServerWCFService
                     FactureOutputId = Convert.ToInt32(factureInfo.FACTURE.Rows[0]["FACTURE_OUTPUT_ID"]),
                     TotalPrice = System.Convert.ToInt32(factureInfo.FACTURE.Rows[0]["FACTURE_TOTAL_PRICE_IN"]),
                     TotalPrint = Convert.ToInt32(factureInfo.FACTURE.Rows[0]["FACTURE_Total_PRINT_NO_IN"]),
-                    MemberId = factureInfo.FACTURE.Rows[0]["MEMBER_ID"] == null ? 1 : Convert.ToInt32(factureInfo.FACTURE.Rows[0]["MEMBER_ID"]),
+                    MemberId = factureInfo.FACTURE.Rows[0]["MEMBER_ID"] is DBNull ? 1 : Convert.ToInt32(factureInfo.FACTURE.Rows[0]["MEMBER_ID"]),
                     GuestCount = Convert.ToInt32(factureInfo.FACTURE.Rows[0]["GuestCount"]),
                 };
                 

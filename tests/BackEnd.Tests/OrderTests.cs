@@ -196,11 +196,12 @@ namespace BackEnd.Tests
             var dataset = new DatasetFacture();
             dataset.FACTURE.AddFACTURERow("for " + tag, table, user, 0, 0, 0, 0, 0, DateTime.Now, 0, "", 0, 1, 1, null).FACTURE_ID = 0;
             dataset.FACTURE_CONTAINER.AddFACTURE_CONTAINERRow(dataset.FACTURE[0], 1, ware, 2, 1000, "", 1);
+            dataset.FACTURE[0].SetMEMBER_IDNull();
             Guid stale = wcf.ChangeTableToken(table), current = wcf.ChangeTableToken(table);
             Refused(".کاربر دیگری در حال ذخیره کردن فاکتور بر روی این میز می باشد", () => wcf.SaveFactureForNewConsole(dataset, false, stale));
             var saved = wcf.SaveFactureForNewConsole(dataset, false, current)[0];
             Assert.Equal(new object[] { true, 2000 }, new object[] { saved.IsSaved, saved.TotalPrice });
-            Assert.Equal(saved.Id, Invoice.GetInvoiceOnTable(table).Id);
+            Assert.Equal(new object[] { saved.Id, 1 }, new object[] { Invoice.GetInvoiceOnTable(table).Id, Invoice.GetInvoiceOnTable(table).MemberId });
             Refused("امکان ثبت فاکتور بر روی میز پر وجود ندارد", () => wcf.ChangeTableToken(table));
             Refused("این میز دارای سفارش است.", () => wcf.SaveFactureForNewConsole(dataset, false, current));
         }

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using PPCServerAndroid;
+using PPCServerWCFService;
 using Xunit;
 using static BackEnd.Tests.DatabaseFixture;
 
@@ -12,13 +13,19 @@ namespace BackEnd.Tests
     [Collection("Database")]
     public class ServiceHostTests
     {
-        [Fact]
-        public void TheProgramHostsTheServiceForTheHandhelds()
+        private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            string address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/PPCServiceAndroid";
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void TheProgramHostsTheServiceForTheHandhelds()
+        {
+            string address = "http://127.0.0.1:" + FreePort() + "/PPCServiceAndroid";
             string name = "H" + Guid.NewGuid().ToString("N").Substring(0, 10);
             int kind = Insert("INSERT INTO FACTURE_OUTPUT_KIND (FACTURE_OUTPUT_KIND_NAME_VC, FACTURE_OUTPUT_KIND_TYPE_ID) VALUES (@p0, 1)", name);
             Sql("INSERT INTO FACTURE_OUTPUT (FACTURE_OUTPUT_KIND_ID, FACTURE_OUTPUT_NAME_VC) VALUES (@p0, @p1)", kind, name + "-1");
@@ -30,6 +37,30 @@ namespace BackEnd.Tests
                 var category = factory.CreateChannel().GetTableInfo("device", kind).TableCategories.Single();
                 Assert.Equal(name, category.Name);
                 Assert.Equal(name + "-1", category.Tables.Single().Name);
+            }
+            finally
+            {
+                factory.Abort();
+                host.Close();
+            }
+        }
+
+        [Fact]
+        public void TheConsolesContractCanBeHosted_BothLogoutsAnswer()
+        {
+            string address = "http://127.0.0.1:" + FreePort() + "/PPCService";
+            int userId = Insert("INSERT INTO USERS (USERS_NAME_VC, USERS_PASSWORD_VC) VALUES (@p0, 'pw')", "console" + Guid.NewGuid().ToString("N"));
+            string name = (string)Sql("SELECT USERS_NAME_VC FROM USERS WHERE USERS_ID = @p0", userId);
+            var host = new ServiceHost(new PPCWCFService(new Zennenex.POS.NewBusiness.Security.Session { UserId = userId }), new Uri(address));
+            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
+            host.AddServiceEndpoint(typeof(IPPCService), new BasicHttpBinding(), "");
+            host.Open();
+            var factory = new ChannelFactory<IPPCService>(new BasicHttpBinding(), address);
+            try
+            {
+                var console = factory.CreateChannel();
+                Assert.True(console.Logout(name, "pw"));
+                Assert.True(console.Logout());
             }
             finally
             {
