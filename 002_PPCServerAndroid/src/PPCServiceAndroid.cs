@@ -391,7 +391,7 @@ namespace PPCServerAndroid
             if (memberId == -1)
             {
                 DataSetMember ds = new DataSetMember();
-                ds.Member.AddMemberRow(0, factureInfo.MemberName, null, factureInfo.Mobile);
+                ds.Member.AddMemberRow(0, factureInfo.MemberName, null, factureInfo.Mobile.Trim());
                 memberId = srv.CreateMember(ds);
             }
 

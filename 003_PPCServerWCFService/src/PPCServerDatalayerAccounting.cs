@@ -386,7 +386,7 @@ namespace PPCServerWCFService
         {
             try
             {
-                System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
+                using System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
                 System.Data.SqlClient.SqlDataAdapter DataAdapter = new System.Data.SqlClient.SqlDataAdapter();
                 DataAdapter.SelectCommand = new System.Data.SqlClient.SqlCommand(
                     "select * from MEMBER where MEMBER_MOBILE_VC = @MEMBER_MOBILE_VC" ,Conn);
@@ -581,7 +581,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
             menuDataset = GetMenu();
 
-            SqlConnection sqlcon = new SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
+            using SqlConnection sqlcon = new SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
 
             SqlCommand factureSqlCon = new SqlCommand(factureBaseQuery, sqlcon);
             DateTime dat = DateTime.Now;
@@ -628,6 +628,8 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
 
             sqlcon.Open();
+            SqlTransaction transaction = sqlcon.BeginTransaction();
+            factureSqlCon.Transaction = transaction;
 
             int factureId = int.Parse(factureSqlCon.ExecuteScalar().ToString());
             newFactureId = factureId;
@@ -680,7 +682,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
             {
                 foreach (PPCServerWCFService.BaseClasses.DatasetFacture.FACTURE_CONTAINERRow factureContainerRow in factureRowsSorted[category])
                 {
-                    SqlCommand factureContainerSqlCmd = new SqlCommand(factureContainerBaseQuery, sqlcon);
+                    SqlCommand factureContainerSqlCmd = new SqlCommand(factureContainerBaseQuery, sqlcon, transaction);
 
                     factureContainerSqlCmd.Parameters.AddWithValue("@FACTURE_ID", factureId);
                     factureContainerSqlCmd.Parameters.AddWithValue("@FACTURE_CONTAINER_ROW", rowIndex++);
@@ -699,7 +701,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                     foreach (var fContainerDescription in factureContainerRow.GetFACTURE_CONTAINER_DESCRIPTIONRows())
                     {
 
-                        SqlCommand factureContainerDescriptionSqlCmd = new SqlCommand(factureContainerDescriptionBaseQuery, sqlcon);
+                        SqlCommand factureContainerDescriptionSqlCmd = new SqlCommand(factureContainerDescriptionBaseQuery, sqlcon, transaction);
 
                         factureContainerDescriptionSqlCmd.Parameters.AddWithValue("@FACTURE_CONTAINER_ID", factureContainerId);
                         factureContainerDescriptionSqlCmd.Parameters.AddWithValue("@DESCRIPTION_ID", fContainerDescription.DESCRIPTION_ID);
@@ -709,6 +711,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                     }
             }
             }
+            transaction.Commit();
             #endregion
 
 
@@ -830,7 +833,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 WHERE d.DESCRIPTION_ID = @DESCRIPTION_ID";
             #endregion
 
-                    if (menuDataset == null) menuDataset = GetMenu();
+                    menuDataset = GetMenu();
 
                     using (SqlConnection sqlcon = new SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString))
                     {
@@ -841,10 +844,12 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                             factureInfo.FACTURE[0].USERS_ID);
 
                         sqlcon.Open();
+                        SqlTransaction transaction = sqlcon.BeginTransaction();
+                        factureStoreProcedureCommand.Transaction = transaction;
 
                         factureStoreProcedureCommand.ExecuteNonQuery();
 
-                        SqlCommand deleteFactureContainerCommand = new SqlCommand(factureContainerDeleteQuery, sqlcon);
+                        SqlCommand deleteFactureContainerCommand = new SqlCommand(factureContainerDeleteQuery, sqlcon, transaction);
                         deleteFactureContainerCommand.Parameters.AddWithValue("@FACTURE_ID", factureId);
                         deleteFactureContainerCommand.ExecuteNonQuery();
 
@@ -904,7 +909,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                         {
                             foreach (PPCServerWCFService.BaseClasses.DatasetFacture.FACTURE_CONTAINERRow factureContainerRow in factureRowsSorted[category])
                             {
-                                SqlCommand factureContainerSqlCmd = new SqlCommand(factureContainerBaseQuery, sqlcon);
+                                SqlCommand factureContainerSqlCmd = new SqlCommand(factureContainerBaseQuery, sqlcon, transaction);
 
                                 factureContainerSqlCmd.Parameters.AddWithValue("@FACTURE_ID", factureId);
                                 factureContainerSqlCmd.Parameters.AddWithValue("@FACTURE_CONTAINER_ROW",
@@ -915,7 +920,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                                 factureContainerSqlCmd.Parameters.AddWithValue("@FACTURE_CONTAINER_WARE_PRICE_IN",
                                     factureContainerRow.FACTURE_CONTAINER_WARE_PRICE_IN);
                                 factureContainerSqlCmd.Parameters.AddWithValue("@FACTURE_CONTAINER_DESCRIPTION_VC",
-                                    factureContainerRow.FACTURE_CONTAINER_DESCRIPTION_VC);
+                                    (object)factureContainerRow.FACTURE_CONTAINER_DESCRIPTION_VC ?? System.DBNull.Value);
                                 factureContainerSqlCmd.Parameters.AddWithValue("@FACTURE_CONTAINER_DESCRIPTION_PRICE_IN",
                                     0);
                                 factureContainerSqlCmd.Parameters.AddWithValue("@MENU_ID",
@@ -927,7 +932,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                                 {
 
                                     SqlCommand factureContainerDescriptionSqlCmd = new SqlCommand(
-                                        factureContainerDescriptionBaseQuery, sqlcon);
+                                        factureContainerDescriptionBaseQuery, sqlcon, transaction);
 
                                     factureContainerDescriptionSqlCmd.Parameters.AddWithValue(
                                         "@FACTURE_CONTAINER_ID", factureContainerId);
@@ -940,7 +945,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                         }
                         #endregion
 
-                        SqlCommand factureUpdateCmd = new SqlCommand(factureBaseQuery, sqlcon);
+                        SqlCommand factureUpdateCmd = new SqlCommand(factureBaseQuery, sqlcon, transaction);
 
                         factureUpdateCmd.Parameters.AddWithValue("@USERS_ID", factureInfo.FACTURE[0].USERS_ID);
                         factureUpdateCmd.Parameters.AddWithValue("@FACTURE_DESCRIPTION_VC",
@@ -953,7 +958,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                         factureUpdateCmd.ExecuteNonQuery();
                 
                    
-                        SqlCommand km = new SqlCommand("KITCHEN_MONITOR_FACTURE_UPDATED", sqlcon);
+                        SqlCommand km = new SqlCommand("KITCHEN_MONITOR_FACTURE_UPDATED", sqlcon, transaction);
                         km.CommandType = System.Data.CommandType.StoredProcedure;
                         km.Parameters.AddWithValue("@FACTURE_ID", factureId);
                         try
@@ -969,7 +974,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                         #region Ware Inventory
                         if (Zennenex.POS.SettingController.Business.Services.CurrentSettings.IsWareInventoryActive)
                         {
-                            SqlCommand wareInventoryCommand = new SqlCommand("WARE_INVENTORY_PROCESS_FACTURE_UPDATE", sqlcon);
+                            SqlCommand wareInventoryCommand = new SqlCommand("WARE_INVENTORY_PROCESS_FACTURE_UPDATE", sqlcon, transaction);
                             wareInventoryCommand.CommandType = System.Data.CommandType.StoredProcedure;
                             wareInventoryCommand.Parameters.AddWithValue("FACTURE_ID", factureId);
                             try
@@ -983,6 +988,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                         }
                         #endregion
 
+                        transaction.Commit();
                         ts.Complete();
                     }
 
@@ -1018,9 +1024,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
                 if (sqlcon.State != System.Data.ConnectionState.Open)
                     sqlcon.Open();
+                SqlTransaction transaction = sqlcon.BeginTransaction();
+                unsaveFacture.Transaction = transaction;
+                storedProcedureCommand.Transaction = transaction;
 
                 unsaveFacture.ExecuteNonQuery();
                 storedProcedureCommand.ExecuteNonQuery();
+                transaction.Commit();
             }
             catch (Exception e)
             {
@@ -1038,7 +1048,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
         public static bool AreWaresAvailableForInsert(Dictionary<int, double> wares, ref string finishedWares)
         {
             bool result = true;
-            SqlConnection sqlcon = new SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
+            using SqlConnection sqlcon = new SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
             if (sqlcon.State != System.Data.ConnectionState.Open)
                 sqlcon.Open();
 
@@ -1095,7 +1105,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
         public static bool AreWaresAvailableForUpdate(int factureId, Dictionary<int, double> wares, ref string finishedWares)
         {
             bool result = true;
-            System.Data.SqlClient.SqlConnection sqlcon = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
+            using System.Data.SqlClient.SqlConnection sqlcon = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
             if (sqlcon.State != System.Data.ConnectionState.Open)
                 sqlcon.Open();
 
@@ -1168,7 +1178,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                         AND (FACTURE_PAYOFF_BL = 0 OR FACTURE_PAYOFF_BL IS NULL)", userId, factureID);
             }
 
-            System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
+            using System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
 
             System.Data.SqlClient.SqlCommand Command = new System.Data.SqlClient.SqlCommand(baseQuery, Conn);
 
@@ -1193,7 +1203,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
 
 
-                System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
+                using System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
 
                 System.Data.SqlClient.SqlCommand Command = new System.Data.SqlClient.SqlCommand(query, Conn);
                 Conn.Open();

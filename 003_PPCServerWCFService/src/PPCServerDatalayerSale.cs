@@ -101,6 +101,7 @@ namespace PPCServerWCFService
             dalWareCategory.SelectCommand = new SqlCommand(sqlQueryWareCategory, con);
             SqlDataAdapter dalWare = new SqlDataAdapter();
             dalWare.SelectCommand = new SqlCommand(sqlQueryWare, con);
+            dalWare.SelectCommand.Parameters.AddWithValue("@MENU_ID", Services.CurrentSettings.SWaiterMenuId);
             SqlDataAdapter dalDescription = new SqlDataAdapter();
             dalDescription.SelectCommand = new SqlCommand(sqlQueryDescription, con);
 
@@ -334,7 +335,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
             int factureID;
 
-            SqlConnection con = new SqlConnection(ConnectionUtility.ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionUtility.ConnectionString);
             SqlCommand cmdFacture = new SqlCommand(sqlQueryFacture, con);
             DateTime timeDate = DateTime.Now;
             // The order timestamp and delivered time share one DateTime.Now value taken here.
@@ -446,7 +447,8 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 WHERE FACTURE_ID = @FACTURE_ID";
 
             // This matches an existing line by order and ware, so each ware appears at most once
-            // per order.
+            // per order: a second line of the same ware adds its quantity to the first and returns
+            // that line's id.
             string sqlQueryFactureContainer = @"
                 IF EXISTS(SELECT * FROM FACTURE_CONTAINER WHERE FACTURE_ID = @FACTURE_ID AND WARE_ID = @WARE_ID)
                 BEGIN
@@ -454,11 +456,12 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 	                SET
 	                    FACTURE_CONTAINER_ROW = @FACTURE_CONTAINER_ROW,
 	                    WARE_ID = @WARE_ID,
-	                    FACTURE_CONTAINER_WARE_QUANTITY_VC = @FACTURE_CONTAINER_WARE_QUANTITY_VC,
+	                    FACTURE_CONTAINER_WARE_QUANTITY_VC = FACTURE_CONTAINER_WARE_QUANTITY_VC + @FACTURE_CONTAINER_WARE_QUANTITY_VC,
 	                    FACTURE_CONTAINER_WARE_PRICE_IN = @FACTURE_CONTAINER_WARE_PRICE_IN,
                         FACTURE_CONTAINER_DESCRIPTION_VC = @FACTURE_CONTAINER_DESCRIPTION_VC
 	                WHERE FACTURE_ID = @FACTURE_ID
 		                AND WARE_ID = @WARE_ID
+                    SELECT FACTURE_CONTAINER_ID FROM FACTURE_CONTAINER WHERE FACTURE_ID = @FACTURE_ID AND WARE_ID = @WARE_ID
                 END
                 ELSE
                 BEGIN
@@ -489,7 +492,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 SET 
                     FACTURE_DAMPING_PRICE_IN = @FACTURE_DAMPING_PRICE_IN
                 WHERE FACTURE_ID = @FACTURE_ID";
-            SqlConnection con = new SqlConnection(ConnectionUtility.ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionUtility.ConnectionString);
             SqlCommand cmdFactureHistory = new SqlCommand(sqlInsertHistory, con);
             cmdFactureHistory.CommandType = CommandType.StoredProcedure;
             cmdFactureHistory.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
@@ -501,20 +504,23 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
             cmdFacture.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
             cmdFacture.Parameters.AddWithValue("@FACTURE_DAMPING_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_IN);
             con.Open();
+            SqlTransaction transaction = con.BeginTransaction();
+            cmdFactureHistory.Transaction = transaction;
+            cmdFacture.Transaction = transaction;
             // The current order is saved to history before any change is written, so the stored
             // version reflects the state before this edit.
             cmdFactureHistory.ExecuteNonQuery();
             cmdFacture.ExecuteNonQuery();
 
-            // All existing lines of the order are removed, so the dataset must carry every line
-            // that should remain.
-            SqlCommand cmdFactureContainerDelete = new SqlCommand(sqlQueryFactureContainerDelete, con);
-            cmdFactureContainerDelete.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
-            cmdFactureContainerDelete.ExecuteNonQuery();
-
-            SqlCommand cmdDeleteAll = new SqlCommand(sqlQueryDeleteAllFactureContainerDescription, con);
+            SqlCommand cmdDeleteAll = new SqlCommand(sqlQueryDeleteAllFactureContainerDescription, con, transaction);
             cmdDeleteAll.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
             cmdDeleteAll.ExecuteNonQuery();
+
+            // All existing lines of the order are removed, so the dataset must carry every line
+            // that should remain.
+            SqlCommand cmdFactureContainerDelete = new SqlCommand(sqlQueryFactureContainerDelete, con, transaction);
+            cmdFactureContainerDelete.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
+            cmdFactureContainerDelete.ExecuteNonQuery();
             // Lines are renumbered 1, 2, 3… in dataset order, ignoring the row numbers the client
             // sent.
             int rowNum = 1;
@@ -522,21 +528,21 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
             {
                 int oldFactureContainerID = rowFC.FACTURE_CONTAINER_ID;
                 int factureContainerID = 0;
-                SqlCommand cmdFactureContainer = new SqlCommand(sqlQueryFactureContainer, con);
+                SqlCommand cmdFactureContainer = new SqlCommand(sqlQueryFactureContainer, con, transaction);
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_ROW", rowNum++);
                 cmdFactureContainer.Parameters.AddWithValue("@WARE_ID", rowFC.WARE_ID);
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_WARE_QUANTITY_VC", -rowFC.FACTURE_CONTAINER_WARE_QUANTITY_VC);
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_WARE_PRICE_IN", rowFC.FACTURE_CONTAINER_WARE_PRICE_IN);
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_DESCRIPTION_VC", rowFC.FACTURE_CONTAINER_DESCRIPTION_VC);
-                // Only the INSERT branch of the batch selects SCOPE_IDENTITY(), so the id parsed
-                // here comes from that branch.
+                // Each branch of the batch selects the line's id: SCOPE_IDENTITY() after the
+                // INSERT, the existing line's id after the UPDATE.
                 factureContainerID = int.Parse(cmdFactureContainer.ExecuteScalar().ToString());
                 //insert FACTURE_CONTAINER_DESCRIPTION
                 DatasetFacture.FACTURE_CONTAINER_DESCRIPTIONRow[] rowFCD = (DatasetFacture.FACTURE_CONTAINER_DESCRIPTIONRow[])factureInfo.FACTURE_CONTAINER_DESCRIPTION.Select(string.Format("FACTURE_CONTAINER_ID = {0}", oldFactureContainerID.ToString()));
                 for (int i = 0; i < rowFCD.Length; i++)
                 {
-                    SqlCommand cmdFacktureContainerDescription = new SqlCommand(StoreProcedure_FactureContainerDesciption, con);
+                    SqlCommand cmdFacktureContainerDescription = new SqlCommand(StoreProcedure_FactureContainerDesciption, con, transaction);
                     cmdFacktureContainerDescription.CommandType = CommandType.StoredProcedure;
                     cmdFacktureContainerDescription.Parameters.AddWithValue("@FACTURE_CONTAINER_ID", factureContainerID);
                     cmdFacktureContainerDescription.Parameters.AddWithValue("@DESCRIPTION_ID", rowFCD[i].DESCRIPTION_ID);
@@ -544,7 +550,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 }
             }
 
-            SqlCommand cmdFactureNumber = new SqlCommand(sqlQueryFactureNumber, con);
+            SqlCommand cmdFactureNumber = new SqlCommand(sqlQueryFactureNumber, con, transaction);
             cmdFactureNumber.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
             cmdFactureNumber.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
             // As in AddFacture, any error from this update is ignored and the method returns true.
@@ -554,6 +560,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
             }
             catch { }
 
+            transaction.Commit();
             con.Close();
 
             return true;

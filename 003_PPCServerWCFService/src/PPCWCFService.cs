@@ -84,13 +84,16 @@ namespace PPCServerWCFService
         ///<inheritdoc/>
         public void CreateTableCategoriesForWaiter(int userId, List<int> tableCategoriesId)
         {
-            TableCategoriesForWaiter removeModel = tableCategoriesForWaiters.FirstOrDefault(f => f.UserId == userId);
-            if (removeModel != null)
+            lock (tableCategoriesForWaiters)
             {
-                tableCategoriesForWaiters.Remove(removeModel);
+                TableCategoriesForWaiter removeModel = tableCategoriesForWaiters.FirstOrDefault(f => f.UserId == userId);
+                if (removeModel != null)
+                {
+                    tableCategoriesForWaiters.Remove(removeModel);
+                }
+                removeModel = new TableCategoriesForWaiter(userId, tableCategoriesId);
+                tableCategoriesForWaiters.Add(removeModel);
             }
-            removeModel = new TableCategoriesForWaiter(userId, tableCategoriesId);
-            tableCategoriesForWaiters.Add(removeModel);
         }
 
         ///<inheritdoc/>
@@ -274,7 +277,11 @@ namespace PPCServerWCFService
 			if (Services.CurrentSettings.IsInventoryTransactionForSaleFactureEnable)
             {
 				//موجودی کم کم می شود
-				var worker = new Thread(() => manageInventoryTransactions(isEdited, factureId));
+				var worker = new Thread(() =>
+				{
+					try { manageInventoryTransactions(isEdited, factureId); }
+					catch (Exception ex) { Logger.SaveError(ex, typeof(PPCWCFService), System.Reflection.MethodBase.GetCurrentMethod()); }
+				});
                 worker.Start();
             }
 
@@ -1058,6 +1065,7 @@ namespace PPCServerWCFService
 
             if (tableRow != null)
             {
+                lock (tableCategoriesForWaiters)
                 foreach (var item in tableCategoriesForWaiters)
                 {
                     if (item.TableCategoriesId.Any(a => a == tableRow.FACTURE_OUTPUT_KIND_ID))

@@ -32,11 +32,12 @@ namespace Zennenex.Accounting.Model
 		public string Code { get; set; }
 
 		/// <summary>
-		/// Two instances are equal when their Id values match, whatever their other fields hold.
+		/// Two instances are equal when their Id values match, whatever their other fields hold;
+		/// none equals null.
 		/// </summary>
 		public bool Equals(FullInfoAccount other)
 		{
-			return Id == other.Id;
+			return other != null && Id == other.Id;
 		}
 	}
 }

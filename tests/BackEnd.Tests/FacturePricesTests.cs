@@ -136,6 +136,9 @@ namespace BackEnd.Tests
             FacturePricesControler.SetFacturePrice(id);
             AssertSamePrices(computed, FacturePricesControler.GetFacturePrices(id));
             Assert.Null(FacturePricesControler.GetFacturePrices(-5));
+            DatabaseFixture.Sql("UPDATE FACTURE SET FACTURE_EXTRA_PAYMENT_IN = NULL, FACTURE_DELIVERY_PAYMENT_IN = NULL WHERE FACTURE_ID = @p0", id);
+            var stored = FacturePricesControler.GetFacturePrices(id);
+            Assert.Equal(new[] { 0, 0, computed.FactureTotalPrice }, new[] { stored.ExtraPaymentPrice, stored.DeliveryPaymentPrice, stored.FactureTotalPrice });
 
             DatabaseFixture.SetSetting(PostSymbolsEnum.RoundFacturePriceTo, "abc");
             var failure = Assert.Throws<Exception>(() => FacturePricesControler.SetFactureRoundPriceInfo(id));

@@ -113,6 +113,10 @@ namespace BackEnd.Tests
                 AssertStored(id, 4, 4200);
                 Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM FACTURE_HISTORY WHERE FACTURE_ID = @p0", id)));
                 Assert.Equal(2, File.ReadAllLines(log).Count(l => l == "update " + id));
+
+                Sql("DELETE MENU_CONTAINER WHERE WARE_ID = @p0", ware);
+                Refused("به دلیل عدم بروزرسانی محصولات منو", () => service.SaveFacture("device", edit, true));
+                AssertStored(id, 4, 4200);
             }, (PostSymbolsEnum.ShowWPFConsole, "no"));
         }
 

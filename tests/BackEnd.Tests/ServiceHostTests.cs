@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.ServiceModel;
 using PPCServerAndroid;
 using PPCServerWCFService;
@@ -10,6 +11,10 @@ using static BackEnd.Tests.DatabaseFixture;
 
 namespace BackEnd.Tests
 {
+    /// <summary>
+    /// Under Mono, ServiceHost.Open leaves an ambient transaction on the thread that opens it, so the
+    /// hosts open on a pool thread: the test threads' own TransactionScopes (EditFacture) stay theirs.
+    /// </summary>
     [Collection("Database")]
     public class ServiceHostTests
     {
@@ -30,7 +35,7 @@ namespace BackEnd.Tests
             int kind = Insert("INSERT INTO FACTURE_OUTPUT_KIND (FACTURE_OUTPUT_KIND_NAME_VC, FACTURE_OUTPUT_KIND_TYPE_ID) VALUES (@p0, 1)", name);
             Sql("INSERT INTO FACTURE_OUTPUT (FACTURE_OUTPUT_KIND_ID, FACTURE_OUTPUT_NAME_VC) VALUES (@p0, @p1)", kind, name + "-1");
 
-            var host = PPCMonitor.Program.OpenHost(address);
+            var host = Task.Run(() => PPCMonitor.Program.OpenHost(address)).Result;
             var factory = new ChannelFactory<IPPCServiceAndroid>(new BasicHttpBinding(), address);
             try
             {
@@ -54,7 +59,7 @@ namespace BackEnd.Tests
             var host = new ServiceHost(new PPCWCFService(new Zennenex.POS.NewBusiness.Security.Session { UserId = userId }), new Uri(address));
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
             host.AddServiceEndpoint(typeof(IPPCService), new BasicHttpBinding(), "");
-            host.Open();
+            Task.Run(() => host.Open()).Wait();
             var factory = new ChannelFactory<IPPCService>(new BasicHttpBinding(), address);
             try
             {

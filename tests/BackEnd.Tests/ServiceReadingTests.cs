@@ -205,6 +205,12 @@ namespace BackEnd.Tests
             Sql("INSERT INTO WARE_INVENTORY_FACTURE (FACTURE_ID, WARE_ID, QUANTITY_FL) VALUES (900000, @p0, 2)", w);
             Assert.Equal("", ask(4, true));
             Assert.Equal("S" + tag + " - موجودی: 4" + Environment.NewLine, ask(5, true));
+            PPCMonitor.Program.Configure(ConnectionString + "Max Pool Size=1;Connect Timeout=2;");
+            try
+            {
+                Assert.Equal(new[] { "", "", "" }, new[] { ask(2, false), ask(4, true), ask(2, false) });
+            }
+            finally { PPCMonitor.Program.Configure(ConnectionString); }
         }
 
         [Fact]
