@@ -386,7 +386,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 // saved as -2 and comes back as 2. Both directions must change together.
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_WARE_QUANTITY_VC", -rowFC.FACTURE_CONTAINER_WARE_QUANTITY_VC);
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_WARE_PRICE_IN", rowFC.FACTURE_CONTAINER_WARE_PRICE_IN);
-                cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_DESCRIPTION_VC", rowFC.FACTURE_CONTAINER_DESCRIPTION_VC);
+                cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_DESCRIPTION_VC", (object)rowFC.FACTURE_CONTAINER_DESCRIPTION_VC ?? DBNull.Value);
                 // SCOPE_IDENTITY() returns the new line id. The reader is closed before further
                 // commands run on this shared connection.
                 SqlDataReader drIdentityContainer = cmdFactureContainer.ExecuteReader(CommandBehavior.SingleRow);
@@ -534,7 +534,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 cmdFactureContainer.Parameters.AddWithValue("@WARE_ID", rowFC.WARE_ID);
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_WARE_QUANTITY_VC", -rowFC.FACTURE_CONTAINER_WARE_QUANTITY_VC);
                 cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_WARE_PRICE_IN", rowFC.FACTURE_CONTAINER_WARE_PRICE_IN);
-                cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_DESCRIPTION_VC", rowFC.FACTURE_CONTAINER_DESCRIPTION_VC);
+                cmdFactureContainer.Parameters.AddWithValue("@FACTURE_CONTAINER_DESCRIPTION_VC", (object)rowFC.FACTURE_CONTAINER_DESCRIPTION_VC ?? DBNull.Value);
                 // Each branch of the batch selects the line's id: SCOPE_IDENTITY() after the
                 // INSERT, the existing line's id after the UPDATE.
                 factureContainerID = int.Parse(cmdFactureContainer.ExecuteScalar().ToString());
