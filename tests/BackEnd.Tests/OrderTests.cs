@@ -205,7 +205,8 @@ namespace BackEnd.Tests
             Refused(".کاربر دیگری در حال ذخیره کردن فاکتور بر روی این میز می باشد", () => wcf.SaveFactureForNewConsole(dataset, false, stale));
             var saved = wcf.SaveFactureForNewConsole(dataset, false, current)[0];
             Assert.Equal(new object[] { true, 2000 }, new object[] { saved.IsSaved, saved.TotalPrice });
-            Assert.Equal(new object[] { saved.Id, 1 }, new object[] { Invoice.GetInvoiceOnTable(table).Id, Invoice.GetInvoiceOnTable(table).MemberId });
+            var onTable = Invoice.GetInvoiceOnTable(table);
+            Assert.Equal(new object[] { saved.Id, 1 }, new object[] { onTable.Id, onTable.MemberId });
             Refused("امکان ثبت فاکتور بر روی میز پر وجود ندارد", () => wcf.ChangeTableToken(table));
             Refused("این میز دارای سفارش است.", () => wcf.SaveFactureForNewConsole(dataset, false, current));
         }

@@ -54,8 +54,8 @@ namespace BackEnd.Tests
         public void TheConsolesContractCanBeHosted_BothLogoutsAnswer()
         {
             string address = "http://127.0.0.1:" + FreePort() + "/PPCService";
-            int userId = Insert("INSERT INTO USERS (USERS_NAME_VC, USERS_PASSWORD_VC) VALUES (@p0, 'pw')", "console" + Guid.NewGuid().ToString("N"));
-            string name = (string)Sql("SELECT USERS_NAME_VC FROM USERS WHERE USERS_ID = @p0", userId);
+            string name = "console" + Guid.NewGuid().ToString("N");
+            int userId = Insert("INSERT INTO USERS (USERS_NAME_VC, USERS_PASSWORD_VC) VALUES (@p0, 'pw')", name);
             var host = new ServiceHost(new PPCWCFService(new Zennenex.POS.NewBusiness.Security.Session { UserId = userId }), new Uri(address));
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
             host.AddServiceEndpoint(typeof(IPPCService), new BasicHttpBinding(), "");
