@@ -13,7 +13,8 @@ namespace BackEnd.Tests
 {
     /// <summary>
     /// Under Mono, ServiceHost.Open leaves an ambient transaction on the thread that opens it, so the
-    /// hosts open on a pool thread: the test threads' own TransactionScopes (EditFacture) stay theirs.
+    /// hosts open on a thread of their own (LongRunning), which then ends: the threads that run the
+    /// tests keep their own TransactionScopes (EditFacture).
     /// </summary>
     [Collection("Database")]
     public class ServiceHostTests
@@ -35,7 +36,7 @@ namespace BackEnd.Tests
             int kind = Insert("INSERT INTO FACTURE_OUTPUT_KIND (FACTURE_OUTPUT_KIND_NAME_VC, FACTURE_OUTPUT_KIND_TYPE_ID) VALUES (@p0, 1)", name);
             Sql("INSERT INTO FACTURE_OUTPUT (FACTURE_OUTPUT_KIND_ID, FACTURE_OUTPUT_NAME_VC) VALUES (@p0, @p1)", kind, name + "-1");
 
-            var host = Task.Run(() => PPCMonitor.Program.OpenHost(address)).Result;
+            var host = Task.Factory.StartNew(() => PPCMonitor.Program.OpenHost(address), TaskCreationOptions.LongRunning).Result;
             var factory = new ChannelFactory<IPPCServiceAndroid>(new BasicHttpBinding(), address);
             try
             {
@@ -59,7 +60,7 @@ namespace BackEnd.Tests
             var host = new ServiceHost(new PPCWCFService(new Zennenex.POS.NewBusiness.Security.Session { UserId = userId }), new Uri(address));
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
             host.AddServiceEndpoint(typeof(IPPCService), new BasicHttpBinding(), "");
-            Task.Run(() => host.Open()).Wait();
+            Task.Factory.StartNew(() => host.Open(), TaskCreationOptions.LongRunning).Wait();
             var factory = new ChannelFactory<IPPCService>(new BasicHttpBinding(), address);
             try
             {
