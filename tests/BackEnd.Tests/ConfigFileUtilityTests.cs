@@ -5,6 +5,11 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
+    /// <summary>
+    /// SetValue rewrites the test host's own config file, which the program's code reads while the
+    /// database tests run, so these run in that collection rather than beside it.
+    /// </summary>
+    [Collection("Database")]
     public class ConfigFileUtilityTests
     {
         [Fact]
