@@ -6,10 +6,10 @@ service_pids=()
 wait_for_line() { for _ in $(seq 1 150); do grep -q "$2" "$1" 2>/dev/null && return 0; sleep 0.2; done; cat "$1"; return 1; }
 stop_services() { kill "${service_pids[@]}" 2>/dev/null || true; }
 logs=$(mktemp -d)
-dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll "${SQL_PORT:-14330}" 003_PPCServerWCFService/Database/Schema.sql > $logs/sqlserver.log 2>&1 &
+dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll "${SQL_PORT:-14330}" PPCServerWCFService/Database/Schema.sql > $logs/sqlserver.log 2>&1 &
 service_pids+=($!)
 wait_for_line $logs/sqlserver.log "listening on"
-# The notification server stand-in, at NotificationServiceServerAddress of 004_PPCMonitor/App.config; it
+# The notification server stand-in, at NotificationServiceServerAddress of PPCMonitor/App.config; it
 # appends "update FACTUREID" to $NOTIFICATION_LOG for each invoice it hears of (the tests read it).
 export NOTIFICATION_LOG=$logs/notifications.log
 mono stubs/NotificationService/bin/Release/net48/NotificationService.exe "http://127.0.0.1:${NOTIFICATION_PORT:-8734}/FactureUpdateNotificationService" "$NOTIFICATION_LOG" > $logs/notification.log 2>&1 &

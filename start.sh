@@ -7,4 +7,4 @@ export MONO_IOMAP=all
 dotnet build BackEnd.slnx -c Release
 source ./start-services.sh
 trap stop_services EXIT
-mono 004_PPCMonitor/bin/Release/net48/PPCMonitor.exe
+mono PPCMonitor/bin/Release/net48/PPCMonitor.exe
