@@ -406,15 +406,15 @@ namespace PPCServerWCFService
 			if (currentFacture!= null && currentFacture.FactureContainers!=null &&
                 sourceFacture!= null && sourceFacture.FactureContainers != null)
 			{
-				var canReduceFactureContainer = permissionService.HasThisPermission(_session.UserId, (int)PermissionConstant.CanReduceFactureContainer); ;
+				var canReduceFactureContainer = permissionService.HasThisPermission(_session.UserId, (int)PermissionConstant.CanReduceFactureContainer);
 
 				if (!canReduceFactureContainer)
 				{
 					foreach (var item in sourceFacture.FactureContainers)
                     {
-                        var count1 = currentFacture.FactureContainers.Where(fc => fc.WareId == item.WareId)?.Sum(fc => fc.Quantity);
-                        var count2 = sourceFacture.FactureContainers?.Where(fc => fc.WareId == item.WareId)?.Sum(fc => fc.Quantity);
-                        if (count1 == null || Math.Abs(count1 ?? 0) < Math.Abs(count2 ?? 0))
+                        var currentQuantity = currentFacture.FactureContainers.Where(fc => fc.WareId == item.WareId)?.Sum(fc => fc.Quantity);
+                        var sourceQuantity = sourceFacture.FactureContainers?.Where(fc => fc.WareId == item.WareId)?.Sum(fc => fc.Quantity);
+                        if (currentQuantity == null || Math.Abs(currentQuantity ?? 0) < Math.Abs(sourceQuantity ?? 0))
                         {
                             throw new Exception("شما مجوز کم کردن محصولات فاکتور را ندارید");
                         }
