@@ -910,8 +910,8 @@ namespace PPCServerWCFService
         private int GetConditionalDiscountPercent(DatasetFacture factureInfo)
         {
             int discountPercent = 0;
-            int priceBaseDiscount = GetFactureWaresPrice(factureInfo);
-            if (Services.CurrentSettings.PriceBasedDiscountIsActive && priceBaseDiscount >= Services.CurrentSettings.PriceBasedDiscountMinPrice)
+            int waresPrice = GetFactureWaresPrice(factureInfo);
+            if (Services.CurrentSettings.PriceBasedDiscountIsActive && waresPrice >= Services.CurrentSettings.PriceBasedDiscountMinPrice)
             {
                 discountPercent += Services.CurrentSettings.PriceBasedDiscountPercent;
             }
