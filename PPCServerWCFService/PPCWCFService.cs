@@ -222,7 +222,7 @@ namespace PPCServerWCFService
             factureInfo.FACTURE[0].FACTURE_DAMPING_IN = discountPercent;
             if (!isEdited)
             {
-                if (GetTableStatus(factureInfo.FACTURE[0].FACTURE_OUTPUT_ID) == 1)
+                if (GetTableStatus(factureInfo.FACTURE[0].FACTURE_OUTPUT_ID) == (int)TableStatus.Busy)
                 {
                     throw new Exception("این میز دارای سفارش است.");
                 }
