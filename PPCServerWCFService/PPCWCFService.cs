@@ -308,7 +308,7 @@ namespace PPCServerWCFService
             {
                 var tableToken = Table.GetTableToken(factureInfo.FACTURE[0].FACTURE_OUTPUT_ID);
 				
-                if (tableToken == new Guid("00000000-0000-0000-0000-000000000000"))
+                if (tableToken == Guid.Empty)
                 {
                     throw new Exception("این میز دارای سفارش است.");
 				}
@@ -1340,7 +1340,7 @@ namespace PPCServerWCFService
 		public Guid ChangeTableToken(int tableId)
 		{
 			var token= Table.ChangeTableToken(tableId);
-			if (token== new Guid("00000000-0000-0000-0000-000000000000"))
+			if (token== Guid.Empty)
 			{
 				throw new Exception("امکان ثبت فاکتور بر روی میز پر وجود ندارد، لطفا دکمه تازه سازی را از گوشه بالا سمت چپ فشار دهید");
 			}
