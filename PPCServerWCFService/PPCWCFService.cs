@@ -1195,9 +1195,9 @@ namespace PPCServerWCFService
                     {
                         System.Xml.XPath.XPathNavigator tableID = itID.Current.Clone();
                         System.Xml.XPath.XPathNavigator message = itMessage.Current.Clone();
-                        if (tableID.Value.ToString() == id.ToString())
+                        if (tableID.Value == id.ToString())
                         {
-                            return message.Value.ToString();
+                            return message.Value;
                         }
                     }
                 }
