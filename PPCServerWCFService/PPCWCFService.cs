@@ -339,7 +339,7 @@ namespace PPCServerWCFService
 				}
 
                 Invoice.CreateNewInvoice(factureModel);
-                Invoice.KitchenMonitor.SaveKitchenMonitorData(factureModel.Id);//SaveKitchenMonitorData
+                Invoice.KitchenMonitor.SaveKitchenMonitorData(factureModel.Id);
                 isSaved = true;
             }
             else
@@ -1132,7 +1132,7 @@ namespace PPCServerWCFService
                 }
                 else
                 {
-                    #region Create Users Node
+                    #region Create Table Node
                     XmlElement XmlRootNode = xmlDoc.CreateElement("table");
                     XmlElement tableIdNode = xmlDoc.CreateElement("id");
                     tableIdNode.InnerText = tableId.ToString();
