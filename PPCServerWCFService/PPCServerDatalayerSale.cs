@@ -17,14 +17,14 @@ namespace PPCServerWCFService
         /// </summary>
         public static DatasetTable GetTableInfo()
         {
-            string sqlQueryTable = @"
+            string sqlQueryTableKind = @"
                 SELECT
 	                FACTURE_OUTPUT_KIND_ID,
 	                ISNULL(FACTURE_OUTPUT_KIND_NAME_VC, '')FACTURE_OUTPUT_KIND_NAME_VC
                 FROM
 	                FACTURE_OUTPUT_KIND
                 WHERE FACTURE_OUTPUT_KIND_TYPE_ID = 1";
-            string sqlQueryTableType = @"
+            string sqlQueryTable = @"
                 SELECT
 	                fo.FACTURE_OUTPUT_ID,
 	                fo.FACTURE_OUTPUT_KIND_ID,
@@ -42,13 +42,13 @@ namespace PPCServerWCFService
 
             DatasetTable dsTable = new DatasetTable();
             SqlConnection con = new SqlConnection(ConnectionUtility.ConnectionString);
+            SqlDataAdapter dalTableKind = new SqlDataAdapter();
+            dalTableKind.SelectCommand = new SqlCommand(sqlQueryTableKind, con);
             SqlDataAdapter dalTable = new SqlDataAdapter();
             dalTable.SelectCommand = new SqlCommand(sqlQueryTable, con);
-            SqlDataAdapter dalTableType = new SqlDataAdapter();
-            dalTableType.SelectCommand = new SqlCommand(sqlQueryTableType, con);
 
-            dalTable.Fill(dsTable.FACTURE_OUTPUT_KIND);
-            dalTableType.Fill(dsTable.FACTURE_OUTPUT);
+            dalTableKind.Fill(dsTable.FACTURE_OUTPUT_KIND);
+            dalTable.Fill(dsTable.FACTURE_OUTPUT);
 
             return dsTable;
         }
