@@ -342,12 +342,12 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
             cmdFacture.Parameters.AddWithValue("@USERS_id", factureInfo.FACTURE[0].USERS_ID);
             cmdFacture.Parameters.AddWithValue("@FACTURE_TIMEDATE_DT", timeDate);
             cmdFacture.Parameters.AddWithValue("@FACTURE_DESCRIPTION_VC", factureInfo.FACTURE[0].FACTURE_DESCRIPTION_VC);
-            if (PPCServerDatalayerCommon.GetSettingBoolValue(1029, false))
+            if (PPCServerDatalayerCommon.GetSettingBoolValue(Services.Settings.IsServiceTaxHourlyActive, false))
             {
                 // Settings may store the hour with '/' as the decimal mark, so it is swapped for
                 // '.' before parsing; "14/30" becomes 14.30.
-                double serviceTaxFromHour = Convert.ToDouble(PPCServerDatalayerCommon.GetSettingStringValue(1030, "0").Replace("/", "."));
-                double serviceTaxToHour = Convert.ToDouble(PPCServerDatalayerCommon.GetSettingStringValue(1031, "0").Replace("/", "."));
+                double serviceTaxFromHour = Convert.ToDouble(PPCServerDatalayerCommon.GetSettingStringValue(Services.Settings.ServiceTaxStartTime, "0").Replace("/", "."));
+                double serviceTaxToHour = Convert.ToDouble(PPCServerDatalayerCommon.GetSettingStringValue(Services.Settings.ServiceTaxEndTime, "0").Replace("/", "."));
 
                 // This encodes the clock as hour plus minutes/100, not as a fraction of an hour.
                 // For example, 14:30 becomes 14.30, so setting values must use the same form. Both
