@@ -328,7 +328,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
             string StoreProcedure_FactureContainerDesciption = "INSERT_FACTURE_CONTAINER_DESCRIPTION";
 
-            string sqlQueryFactureNumber = @"UPDATE FACTURE 
+            string sqlQueryFactureDampingPrice = @"UPDATE FACTURE 
                 SET 
                     FACTURE_DAMPING_PRICE_IN = @FACTURE_DAMPING_PRICE_IN
                 WHERE FACTURE_ID = @FACTURE_ID";
@@ -405,13 +405,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 }
             }
 
-            SqlCommand cmdFactureNumber = new SqlCommand(sqlQueryFactureNumber, con);
-            cmdFactureNumber.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
-            cmdFactureNumber.Parameters.AddWithValue("@FACTURE_ID", factureID);
+            SqlCommand cmdFactureDampingPrice = new SqlCommand(sqlQueryFactureDampingPrice, con);
+            cmdFactureDampingPrice.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
+            cmdFactureDampingPrice.Parameters.AddWithValue("@FACTURE_ID", factureID);
             // A failure of this update is swallowed, and the method still returns true.
             try
             {
-                cmdFactureNumber.ExecuteNonQuery();
+                cmdFactureDampingPrice.ExecuteNonQuery();
             }
             catch { }
 
@@ -488,7 +488,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
             string StoreProcedure_FactureContainerDesciption = "INSERT_FACTURE_CONTAINER_DESCRIPTION";
 
-            string sqlQueryFactureNumber = @"UPDATE FACTURE 
+            string sqlQueryFactureDampingPrice = @"UPDATE FACTURE 
                 SET 
                     FACTURE_DAMPING_PRICE_IN = @FACTURE_DAMPING_PRICE_IN
                 WHERE FACTURE_ID = @FACTURE_ID";
@@ -550,13 +550,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 }
             }
 
-            SqlCommand cmdFactureNumber = new SqlCommand(sqlQueryFactureNumber, con, transaction);
-            cmdFactureNumber.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
-            cmdFactureNumber.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
+            SqlCommand cmdFactureDampingPrice = new SqlCommand(sqlQueryFactureDampingPrice, con, transaction);
+            cmdFactureDampingPrice.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
+            cmdFactureDampingPrice.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
             // As in AddFacture, any error from this update is ignored and the method returns true.
             try
             {
-                cmdFactureNumber.ExecuteNonQuery();
+                cmdFactureDampingPrice.ExecuteNonQuery();
             }
             catch { }
 
