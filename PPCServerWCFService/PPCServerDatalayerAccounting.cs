@@ -583,12 +583,12 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
             using SqlConnection sqlcon = new SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
 
-            SqlCommand factureSqlCon = new SqlCommand(factureBaseQuery, sqlcon);
+            SqlCommand factureSqlCmd = new SqlCommand(factureBaseQuery, sqlcon);
             DateTime dat = DateTime.Now;
-            factureSqlCon.Parameters.AddWithValue("@USERS_ID", factureInfo.FACTURE[0].USERS_ID);
+            factureSqlCmd.Parameters.AddWithValue("@USERS_ID", factureInfo.FACTURE[0].USERS_ID);
 
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_TIMEDATE_DT", dat);
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_DESCRIPTION_VC", factureInfo.FACTURE[0].FACTURE_DESCRIPTION_VC);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_TIMEDATE_DT", dat);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_DESCRIPTION_VC", factureInfo.FACTURE[0].FACTURE_DESCRIPTION_VC);
 
             if (PPCServerDatalayerCommon.GetSettingBoolValue(Zennenex.POS.SettingController.Business.Services.Settings.IsServiceTaxHourlyActive, false))
             {
@@ -599,39 +599,39 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
           
                 if (currentTime < startTime || currentTime > endTime)
                 {
-                    factureSqlCon.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", 0);
+                    factureSqlCmd.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", 0);
 
         }
         else
         {
-                    factureSqlCon.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", Zennenex.POS.SettingController.Business.Services.CurrentSettings.ServicePercent0);
+                    factureSqlCmd.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", Zennenex.POS.SettingController.Business.Services.CurrentSettings.ServicePercent0);
                 }
             }
             else
             {
-                factureSqlCon.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", Zennenex.POS.SettingController.Business.Services.CurrentSettings.ServicePercent0);
+                factureSqlCmd.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", Zennenex.POS.SettingController.Business.Services.CurrentSettings.ServicePercent0);
             }
 
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_OUTPUT_ID", factureInfo.FACTURE[0].FACTURE_OUTPUT_ID);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_OUTPUT_ID", factureInfo.FACTURE[0].FACTURE_OUTPUT_ID);
 
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_DELIVERED_DATETIME_DT", dat);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_DELIVERED_DATETIME_DT", dat);
 
 
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_TAX_IN", 0);
-            factureSqlCon.Parameters.AddWithValue("@FINANCIAL_YEAR_ID", Zennenex.POS.SettingController.Business.Services.AccountingSettings.ActiveFinancialYearID);
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_DAMPING_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_IN);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_TAX_IN", 0);
+            factureSqlCmd.Parameters.AddWithValue("@FINANCIAL_YEAR_ID", Zennenex.POS.SettingController.Business.Services.AccountingSettings.ActiveFinancialYearID);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_DAMPING_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_IN);
 
             if (factureInfo.FACTURE[0].SOURCE_TYPE_ID == 0)
-                factureSqlCon.Parameters.AddWithValue("@SOURCE_TYPE_ID", System.DBNull.Value);
+                factureSqlCmd.Parameters.AddWithValue("@SOURCE_TYPE_ID", System.DBNull.Value);
             else
-                factureSqlCon.Parameters.AddWithValue("@SOURCE_TYPE_ID", factureInfo.FACTURE[0].SOURCE_TYPE_ID);
+                factureSqlCmd.Parameters.AddWithValue("@SOURCE_TYPE_ID", factureInfo.FACTURE[0].SOURCE_TYPE_ID);
 
 
             sqlcon.Open();
             SqlTransaction transaction = sqlcon.BeginTransaction();
-            factureSqlCon.Transaction = transaction;
+            factureSqlCmd.Transaction = transaction;
 
-            int factureId = int.Parse(factureSqlCon.ExecuteScalar().ToString());
+            int factureId = int.Parse(factureSqlCmd.ExecuteScalar().ToString());
             newFactureId = factureId;
 
             SortedDictionary<int, List<PPCServerWCFService.BaseClasses.DatasetFacture.FACTURE_CONTAINERRow>> factureRowsSorted = new SortedDictionary<int, List<PPCServerWCFService.BaseClasses.DatasetFacture.FACTURE_CONTAINERRow>>();
