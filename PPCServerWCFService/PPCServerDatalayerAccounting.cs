@@ -1076,19 +1076,19 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
         public static string FinishedWares(int factureId)
         {
             string result = "";
-            string q2 = string.Format("select w.WARE_ID,w.WARE_NAME_VC,w.WareStatus from FACTURE f\r\n" +
+            string query = string.Format("select w.WARE_ID,w.WARE_NAME_VC,w.WareStatus from FACTURE f\r\n" +
             "\t\t\tjoin FACTURE_CONTAINER fc on f.FACTURE_ID = fc.FACTURE_ID\r\n" +
             "\t\t\tjoin WARE w on fc.WARE_ID = w.WARE_ID\r\n" +
             "\t\t\twhere w.WareStatus = 0 AND f.FACTURE_ID = {0}", factureId);
 
             System.Data.SqlClient.SqlDataReader dataReader = null;
 
-            using (System.Data.SqlClient.SqlConnection sqlC1 = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString))
+            using (System.Data.SqlClient.SqlConnection sqlcon = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString))
             {
 
-                sqlC1.Open();
+                sqlcon.Open();
 
-                using (dataReader = new System.Data.SqlClient.SqlCommand(q2, sqlC1).ExecuteReader())
+                using (dataReader = new System.Data.SqlClient.SqlCommand(query, sqlcon).ExecuteReader())
                 {
                     while (dataReader.Read())
                     {
