@@ -658,13 +658,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 #endregion
 
 
-                var category = menuDataset.WARE.FindByWARE_ID(containerRow.WARE_ID);
+                var wareRow = menuDataset.WARE.FindByWARE_ID(containerRow.WARE_ID);
 
-                if (category == null || category.IsWARE_CATEGORY_IDNull())
+                if (wareRow == null || wareRow.IsWARE_CATEGORY_IDNull())
                     factureRowsSorted[0].Add(containerRow);
                 else
                 {
-                    int waiterCategoryId = category.WARE_CATEGORY_ID;
+                    int waiterCategoryId = wareRow.WARE_CATEGORY_ID;
                     if (factureRowsSorted.Keys.Contains(waiterCategoryId))
                         factureRowsSorted[waiterCategoryId].Add(containerRow);
                     else
@@ -885,13 +885,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                             #endregion
 
 
-                            var category = menuDataset.WARE.FindByWARE_ID(containerRow.WARE_ID);
+                            var wareRow = menuDataset.WARE.FindByWARE_ID(containerRow.WARE_ID);
 
-                            if (category.IsWARE_CATEGORY_IDNull())
+                            if (wareRow.IsWARE_CATEGORY_IDNull())
                                 factureRowsSorted[0].Add(containerRow);
                             else
                             {
-                                int waiterCategoryId = category.WARE_CATEGORY_ID;
+                                int waiterCategoryId = wareRow.WARE_CATEGORY_ID;
                                 if (factureRowsSorted.Keys.Contains(waiterCategoryId))
                                     factureRowsSorted[waiterCategoryId].Add(containerRow);
                                 else
