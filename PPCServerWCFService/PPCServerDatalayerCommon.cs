@@ -61,7 +61,7 @@ namespace PPCServerWCFService
             SqlConnection connection = new SqlConnection(ConnectionUtility.ConnectionString);
             try
             {
-                string factureQuery = @"
+                string factureOutputKindQuery = @"
                 SELECT
 	                FACTURE_OUTPUT_KIND_ID,
 	                ISNULL(FACTURE_OUTPUT_KIND_NAME_VC, '')FACTURE_OUTPUT_KIND_NAME_VC
@@ -106,13 +106,13 @@ namespace PPCServerWCFService
                 }
 
                 DatasetTable ds = new DatasetTable();
-                SqlDataAdapter facture = new SqlDataAdapter();
-                facture.SelectCommand = new SqlCommand(factureQuery, connection);
+                SqlDataAdapter factureOutputKind = new SqlDataAdapter();
+                factureOutputKind.SelectCommand = new SqlCommand(factureOutputKindQuery, connection);
 
                 SqlDataAdapter factureOutput = new SqlDataAdapter();
                 factureOutput.SelectCommand = new SqlCommand(facutreOutputQuery, connection);
 
-                facture.Fill(ds.FACTURE_OUTPUT_KIND);
+                factureOutputKind.Fill(ds.FACTURE_OUTPUT_KIND);
                 factureOutput.Fill(ds.FACTURE_OUTPUT);
 
                 return ds;
@@ -438,7 +438,7 @@ namespace PPCServerWCFService
             {
                 // The update and the select run as one batch on one command; the reader sees only
                 // the select's result set because an UPDATE returns no rows.
-                string queryChangeFactureOutput = @"
+                string queryChangeFactureMember = @"
 update FACTURE set MEMBER_ID = @memberId
 	where FACTURE_ID = @factureId
 
@@ -449,7 +449,7 @@ select RowRevision from FACTURE
                 {
                     connection.Open();
                 }
-                SqlCommand sqlCommand = new SqlCommand(queryChangeFactureOutput, connection);
+                SqlCommand sqlCommand = new SqlCommand(queryChangeFactureMember, connection);
                 sqlCommand.Parameters.AddWithValue("@memberId", memberId);
                 sqlCommand.Parameters.AddWithValue("@factureId", factureId);
 
@@ -541,7 +541,7 @@ select cast ( SCOPE_IDENTITY() as int)
             {
                 // Messages created ten or more hours ago are purged on every delete, so this call
                 // also removes other tables' old messages, not just the one asked for.
-                string queryCreateMessage = @"
+                string queryDeleteMessage = @"
 delete from MessageForWaiter 
 where CreatedOn <= DATEADD(HOUR, -10, GETDATE())
 
@@ -553,7 +553,7 @@ where id = @id
                 {
                     connection.Open();
                 }
-                SqlCommand sqlCommand = new SqlCommand(queryCreateMessage, connection);
+                SqlCommand sqlCommand = new SqlCommand(queryDeleteMessage, connection);
                 sqlCommand.Parameters.AddWithValue("@id", messageId);
                 sqlCommand.ExecuteNonQuery();
             }
