@@ -248,7 +248,7 @@ CREATE TABLE FACTURE (
     FINANCIAL_YEAR_ID int NULL,
     FACTURE_ACCOUNTING_SAVED_BL bit NULL DEFAULT 0,
     ACCOUNTING_BILL_ID int NULL,
-    -- kept for the sales entity model (no given SQL reads these)
+    -- kept for the sales entity model (no query of the back end reads these)
     FACTURE_COMPANY_CARD_PRICE_IN int NULL DEFAULT 0,
     FACTURE_WARE_DEFAULT_DISCOUNT_PRICE_IN int NULL DEFAULT 0,
     FACTURE_HAS_DISCOUNT_GROUP_BL bit NULL DEFAULT 0,
