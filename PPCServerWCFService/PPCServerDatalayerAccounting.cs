@@ -583,12 +583,12 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
             using SqlConnection sqlcon = new SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString);
 
-            SqlCommand factureSqlCon = new SqlCommand(factureBaseQuery, sqlcon);
+            SqlCommand factureSqlCmd = new SqlCommand(factureBaseQuery, sqlcon);
             DateTime dat = DateTime.Now;
-            factureSqlCon.Parameters.AddWithValue("@USERS_ID", factureInfo.FACTURE[0].USERS_ID);
+            factureSqlCmd.Parameters.AddWithValue("@USERS_ID", factureInfo.FACTURE[0].USERS_ID);
 
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_TIMEDATE_DT", dat);
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_DESCRIPTION_VC", factureInfo.FACTURE[0].FACTURE_DESCRIPTION_VC);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_TIMEDATE_DT", dat);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_DESCRIPTION_VC", factureInfo.FACTURE[0].FACTURE_DESCRIPTION_VC);
 
             if (PPCServerDatalayerCommon.GetSettingBoolValue(Zennenex.POS.SettingController.Business.Services.Settings.IsServiceTaxHourlyActive, false))
             {
@@ -599,39 +599,39 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
           
                 if (currentTime < startTime || currentTime > endTime)
                 {
-                    factureSqlCon.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", 0);
+                    factureSqlCmd.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", 0);
 
         }
         else
         {
-                    factureSqlCon.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", Zennenex.POS.SettingController.Business.Services.CurrentSettings.ServicePercent0);
+                    factureSqlCmd.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", Zennenex.POS.SettingController.Business.Services.CurrentSettings.ServicePercent0);
                 }
             }
             else
             {
-                factureSqlCon.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", Zennenex.POS.SettingController.Business.Services.CurrentSettings.ServicePercent0);
+                factureSqlCmd.Parameters.AddWithValue("@FACTURE_SERVICE_TAX_IN", Zennenex.POS.SettingController.Business.Services.CurrentSettings.ServicePercent0);
             }
 
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_OUTPUT_ID", factureInfo.FACTURE[0].FACTURE_OUTPUT_ID);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_OUTPUT_ID", factureInfo.FACTURE[0].FACTURE_OUTPUT_ID);
 
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_DELIVERED_DATETIME_DT", dat);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_DELIVERED_DATETIME_DT", dat);
 
 
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_TAX_IN", 0);
-            factureSqlCon.Parameters.AddWithValue("@FINANCIAL_YEAR_ID", Zennenex.POS.SettingController.Business.Services.AccountingSettings.ActiveFinancialYearID);
-            factureSqlCon.Parameters.AddWithValue("@FACTURE_DAMPING_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_IN);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_TAX_IN", 0);
+            factureSqlCmd.Parameters.AddWithValue("@FINANCIAL_YEAR_ID", Zennenex.POS.SettingController.Business.Services.AccountingSettings.ActiveFinancialYearID);
+            factureSqlCmd.Parameters.AddWithValue("@FACTURE_DAMPING_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_IN);
 
             if (factureInfo.FACTURE[0].SOURCE_TYPE_ID == 0)
-                factureSqlCon.Parameters.AddWithValue("@SOURCE_TYPE_ID", System.DBNull.Value);
+                factureSqlCmd.Parameters.AddWithValue("@SOURCE_TYPE_ID", System.DBNull.Value);
             else
-                factureSqlCon.Parameters.AddWithValue("@SOURCE_TYPE_ID", factureInfo.FACTURE[0].SOURCE_TYPE_ID);
+                factureSqlCmd.Parameters.AddWithValue("@SOURCE_TYPE_ID", factureInfo.FACTURE[0].SOURCE_TYPE_ID);
 
 
             sqlcon.Open();
             SqlTransaction transaction = sqlcon.BeginTransaction();
-            factureSqlCon.Transaction = transaction;
+            factureSqlCmd.Transaction = transaction;
 
-            int factureId = int.Parse(factureSqlCon.ExecuteScalar().ToString());
+            int factureId = int.Parse(factureSqlCmd.ExecuteScalar().ToString());
             newFactureId = factureId;
 
             SortedDictionary<int, List<PPCServerWCFService.BaseClasses.DatasetFacture.FACTURE_CONTAINERRow>> factureRowsSorted = new SortedDictionary<int, List<PPCServerWCFService.BaseClasses.DatasetFacture.FACTURE_CONTAINERRow>>();
@@ -658,13 +658,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 #endregion
 
 
-                var category = menuDataset.WARE.FindByWARE_ID(containerRow.WARE_ID);
+                var wareRow = menuDataset.WARE.FindByWARE_ID(containerRow.WARE_ID);
 
-                if (category == null || category.IsWARE_CATEGORY_IDNull())
+                if (wareRow == null || wareRow.IsWARE_CATEGORY_IDNull())
                     factureRowsSorted[0].Add(containerRow);
                 else
                 {
-                    int waiterCategoryId = category.WARE_CATEGORY_ID;
+                    int waiterCategoryId = wareRow.WARE_CATEGORY_ID;
                     if (factureRowsSorted.Keys.Contains(waiterCategoryId))
                         factureRowsSorted[waiterCategoryId].Add(containerRow);
                     else
@@ -885,13 +885,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                             #endregion
 
 
-                            var category = menuDataset.WARE.FindByWARE_ID(containerRow.WARE_ID);
+                            var wareRow = menuDataset.WARE.FindByWARE_ID(containerRow.WARE_ID);
 
-                            if (category.IsWARE_CATEGORY_IDNull())
+                            if (wareRow.IsWARE_CATEGORY_IDNull())
                                 factureRowsSorted[0].Add(containerRow);
                             else
                             {
-                                int waiterCategoryId = category.WARE_CATEGORY_ID;
+                                int waiterCategoryId = wareRow.WARE_CATEGORY_ID;
                                 if (factureRowsSorted.Keys.Contains(waiterCategoryId))
                                     factureRowsSorted[waiterCategoryId].Add(containerRow);
                                 else
@@ -1076,19 +1076,19 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
         public static string FinishedWares(int factureId)
         {
             string result = "";
-            string q2 = string.Format("select w.WARE_ID,w.WARE_NAME_VC,w.WareStatus from FACTURE f\r\n" +
+            string query = string.Format("select w.WARE_ID,w.WARE_NAME_VC,w.WareStatus from FACTURE f\r\n" +
             "\t\t\tjoin FACTURE_CONTAINER fc on f.FACTURE_ID = fc.FACTURE_ID\r\n" +
             "\t\t\tjoin WARE w on fc.WARE_ID = w.WARE_ID\r\n" +
             "\t\t\twhere w.WareStatus = 0 AND f.FACTURE_ID = {0}", factureId);
 
             System.Data.SqlClient.SqlDataReader dataReader = null;
 
-            using (System.Data.SqlClient.SqlConnection sqlC1 = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString))
+            using (System.Data.SqlClient.SqlConnection sqlcon = new System.Data.SqlClient.SqlConnection(Zennenex.Utility.ConnectionUtility.ConnectionString))
             {
 
-                sqlC1.Open();
+                sqlcon.Open();
 
-                using (dataReader = new System.Data.SqlClient.SqlCommand(q2, sqlC1).ExecuteReader())
+                using (dataReader = new System.Data.SqlClient.SqlCommand(query, sqlcon).ExecuteReader())
                 {
                     while (dataReader.Read())
                     {

@@ -17,14 +17,14 @@ namespace PPCServerWCFService
         /// </summary>
         public static DatasetTable GetTableInfo()
         {
-            string sqlQueryTable = @"
+            string sqlQueryTableKind = @"
                 SELECT
 	                FACTURE_OUTPUT_KIND_ID,
 	                ISNULL(FACTURE_OUTPUT_KIND_NAME_VC, '')FACTURE_OUTPUT_KIND_NAME_VC
                 FROM
 	                FACTURE_OUTPUT_KIND
                 WHERE FACTURE_OUTPUT_KIND_TYPE_ID = 1";
-            string sqlQueryTableType = @"
+            string sqlQueryTable = @"
                 SELECT
 	                fo.FACTURE_OUTPUT_ID,
 	                fo.FACTURE_OUTPUT_KIND_ID,
@@ -42,13 +42,13 @@ namespace PPCServerWCFService
 
             DatasetTable dsTable = new DatasetTable();
             SqlConnection con = new SqlConnection(ConnectionUtility.ConnectionString);
+            SqlDataAdapter dalTableKind = new SqlDataAdapter();
+            dalTableKind.SelectCommand = new SqlCommand(sqlQueryTableKind, con);
             SqlDataAdapter dalTable = new SqlDataAdapter();
             dalTable.SelectCommand = new SqlCommand(sqlQueryTable, con);
-            SqlDataAdapter dalTableType = new SqlDataAdapter();
-            dalTableType.SelectCommand = new SqlCommand(sqlQueryTableType, con);
 
-            dalTable.Fill(dsTable.FACTURE_OUTPUT_KIND);
-            dalTableType.Fill(dsTable.FACTURE_OUTPUT);
+            dalTableKind.Fill(dsTable.FACTURE_OUTPUT_KIND);
+            dalTable.Fill(dsTable.FACTURE_OUTPUT);
 
             return dsTable;
         }
@@ -328,7 +328,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
             string StoreProcedure_FactureContainerDesciption = "INSERT_FACTURE_CONTAINER_DESCRIPTION";
 
-            string sqlQueryFactureNumber = @"UPDATE FACTURE 
+            string sqlQueryFactureDampingPrice = @"UPDATE FACTURE 
                 SET 
                     FACTURE_DAMPING_PRICE_IN = @FACTURE_DAMPING_PRICE_IN
                 WHERE FACTURE_ID = @FACTURE_ID";
@@ -342,12 +342,12 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
             cmdFacture.Parameters.AddWithValue("@USERS_id", factureInfo.FACTURE[0].USERS_ID);
             cmdFacture.Parameters.AddWithValue("@FACTURE_TIMEDATE_DT", timeDate);
             cmdFacture.Parameters.AddWithValue("@FACTURE_DESCRIPTION_VC", factureInfo.FACTURE[0].FACTURE_DESCRIPTION_VC);
-            if (PPCServerDatalayerCommon.GetSettingBoolValue(1029, false))
+            if (PPCServerDatalayerCommon.GetSettingBoolValue(Services.Settings.IsServiceTaxHourlyActive, false))
             {
                 // Settings may store the hour with '/' as the decimal mark, so it is swapped for
                 // '.' before parsing; "14/30" becomes 14.30.
-                double serviceTaxFromHour = Convert.ToDouble(PPCServerDatalayerCommon.GetSettingStringValue(1030, "0").Replace("/", "."));
-                double serviceTaxToHour = Convert.ToDouble(PPCServerDatalayerCommon.GetSettingStringValue(1031, "0").Replace("/", "."));
+                double serviceTaxFromHour = Convert.ToDouble(PPCServerDatalayerCommon.GetSettingStringValue(Services.Settings.ServiceTaxStartTime, "0").Replace("/", "."));
+                double serviceTaxToHour = Convert.ToDouble(PPCServerDatalayerCommon.GetSettingStringValue(Services.Settings.ServiceTaxEndTime, "0").Replace("/", "."));
 
                 // This encodes the clock as hour plus minutes/100, not as a fraction of an hour.
                 // For example, 14:30 becomes 14.30, so setting values must use the same form. Both
@@ -405,13 +405,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 }
             }
 
-            SqlCommand cmdFactureNumber = new SqlCommand(sqlQueryFactureNumber, con);
-            cmdFactureNumber.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
-            cmdFactureNumber.Parameters.AddWithValue("@FACTURE_ID", factureID);
+            SqlCommand cmdFactureDampingPrice = new SqlCommand(sqlQueryFactureDampingPrice, con);
+            cmdFactureDampingPrice.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
+            cmdFactureDampingPrice.Parameters.AddWithValue("@FACTURE_ID", factureID);
             // A failure of this update is swallowed, and the method still returns true.
             try
             {
-                cmdFactureNumber.ExecuteNonQuery();
+                cmdFactureDampingPrice.ExecuteNonQuery();
             }
             catch { }
 
@@ -488,7 +488,7 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
 
             string StoreProcedure_FactureContainerDesciption = "INSERT_FACTURE_CONTAINER_DESCRIPTION";
 
-            string sqlQueryFactureNumber = @"UPDATE FACTURE 
+            string sqlQueryFactureDampingPrice = @"UPDATE FACTURE 
                 SET 
                     FACTURE_DAMPING_PRICE_IN = @FACTURE_DAMPING_PRICE_IN
                 WHERE FACTURE_ID = @FACTURE_ID";
@@ -550,13 +550,13 @@ set @factureNumber = isnull((select top(1)FactureNumber from FACTURE order by FA
                 }
             }
 
-            SqlCommand cmdFactureNumber = new SqlCommand(sqlQueryFactureNumber, con, transaction);
-            cmdFactureNumber.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
-            cmdFactureNumber.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
+            SqlCommand cmdFactureDampingPrice = new SqlCommand(sqlQueryFactureDampingPrice, con, transaction);
+            cmdFactureDampingPrice.Parameters.AddWithValue("@FACTURE_DAMPING_PRICE_IN", factureInfo.FACTURE[0].FACTURE_DAMPING_PRICE_IN);
+            cmdFactureDampingPrice.Parameters.AddWithValue("@FACTURE_ID", factureInfo.FACTURE[0].FACTURE_ID);
             // As in AddFacture, any error from this update is ignored and the method returns true.
             try
             {
-                cmdFactureNumber.ExecuteNonQuery();
+                cmdFactureDampingPrice.ExecuteNonQuery();
             }
             catch { }
 
