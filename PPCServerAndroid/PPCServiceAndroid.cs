@@ -136,7 +136,7 @@ namespace PPCServerAndroid
             try
             {
                 PPCServerAndroid.BaseClasses.Image Images = null;
-                DatasetMenu.IMAGESRow dsWareImage = dsWareImage = (new PPCWCFService(null)).GetImage(imageId).IMAGES.FirstOrDefault();
+                DatasetMenu.IMAGESRow dsWareImage = (new PPCWCFService(null)).GetImage(imageId).IMAGES.FirstOrDefault();
 
                 if (dsWareImage != null)
                 {
