@@ -383,7 +383,6 @@ namespace PPCServerAndroid
 
         private int? AddNewMember(Facture factureInfo)
         {
-            DataSetMember dsmember = new DataSetMember();
             PPCWCFService srv = new PPCWCFService(null);
 
 
