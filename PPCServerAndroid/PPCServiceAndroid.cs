@@ -293,7 +293,7 @@ namespace PPCServerAndroid
                                                 Description = factureRow.Descriptions, DampingPrice = factureRow.DiscountPrice ?? 0,
                                                 DampingPercent = factureRow.DiscountPercent ?? 0, TotalPrice = factureRow.TotalPrice ?? 0, TotalPrint = factureRow.TotalPrint ?? 0,
                                                 CreateDate = factureRow.Date.Value, 
-                                                FactureSourceType = factureRow.SourceTypeId ?? null, MemberName = factureRow.Member.Name
+                                                FactureSourceType = factureRow.SourceTypeId, MemberName = factureRow.Member.Name
                                               };
 
                 foreach (var factureContainerRow in factureRow.FactureContainers)
@@ -366,7 +366,7 @@ namespace PPCServerAndroid
                 factureContainerRow.WARE_ID = factureContainer.WareId;
                 factureContainerRow.FACTURE_CONTAINER_WARE_QUANTITY_VC = factureContainer.Quantity;
                 factureContainerRow.FACTURE_CONTAINER_WARE_PRICE_IN = factureContainer.Price;
-                factureContainerRow.FACTURE_CONTAINER_DESCRIPTION_VC = factureContainer.Description; ;
+                factureContainerRow.FACTURE_CONTAINER_DESCRIPTION_VC = factureContainer.Description;
                 dsFacture.FACTURE_CONTAINER.AddFACTURE_CONTAINERRow(factureContainerRow);
 
                 if (factureContainer.Descriptions != null)
