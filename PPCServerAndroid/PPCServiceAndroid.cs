@@ -136,7 +136,7 @@ namespace PPCServerAndroid
             try
             {
                 PPCServerAndroid.BaseClasses.Image Images = null;
-                DatasetMenu.IMAGESRow dsWareImage = dsWareImage = (new PPCWCFService(null)).GetImage(imageId).IMAGES.FirstOrDefault();
+                DatasetMenu.IMAGESRow dsWareImage = (new PPCWCFService(null)).GetImage(imageId).IMAGES.FirstOrDefault();
 
                 if (dsWareImage != null)
                 {
@@ -293,7 +293,7 @@ namespace PPCServerAndroid
                                                 Description = factureRow.Descriptions, DampingPrice = factureRow.DiscountPrice ?? 0,
                                                 DampingPercent = factureRow.DiscountPercent ?? 0, TotalPrice = factureRow.TotalPrice ?? 0, TotalPrint = factureRow.TotalPrint ?? 0,
                                                 CreateDate = factureRow.Date.Value, 
-                                                FactureSourceType = factureRow.SourceTypeId ?? null, MemberName = factureRow.Member.Name
+                                                FactureSourceType = factureRow.SourceTypeId, MemberName = factureRow.Member.Name
                                               };
 
                 foreach (var factureContainerRow in factureRow.FactureContainers)
@@ -366,7 +366,7 @@ namespace PPCServerAndroid
                 factureContainerRow.WARE_ID = factureContainer.WareId;
                 factureContainerRow.FACTURE_CONTAINER_WARE_QUANTITY_VC = factureContainer.Quantity;
                 factureContainerRow.FACTURE_CONTAINER_WARE_PRICE_IN = factureContainer.Price;
-                factureContainerRow.FACTURE_CONTAINER_DESCRIPTION_VC = factureContainer.Description; ;
+                factureContainerRow.FACTURE_CONTAINER_DESCRIPTION_VC = factureContainer.Description;
                 dsFacture.FACTURE_CONTAINER.AddFACTURE_CONTAINERRow(factureContainerRow);
 
                 if (factureContainer.Descriptions != null)
@@ -383,7 +383,6 @@ namespace PPCServerAndroid
 
         private int? AddNewMember(Facture factureInfo)
         {
-            DataSetMember dsmember = new DataSetMember();
             PPCWCFService srv = new PPCWCFService(null);
 
 
