@@ -16,7 +16,7 @@ using AndroidFacture = PPCServerAndroid.Facture;
 
 namespace BackEnd.Tests
 {
-    /// <summary>Saving and editing orders in both branches of ShowWPFConsole, and the member jobs, on data each test writes.</summary>
+    /// <summary>Saving and editing orders in both branches of ShowWPFConsole, and the member operations, on data each test writes.</summary>
     [Collection("Database")]
     public class OrderTests
     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PPCServerAndroid;
 using PPCServerWCFService;
+using Zennenex.POS.NewBusiness.PermissionBusiness;
 using Zennenex.POS.SettingController.Business;
 using Zennenex.Utility;
 using Xunit;
@@ -11,7 +12,7 @@ using AndroidFacture = PPCServerAndroid.Facture;
 
 namespace BackEnd.Tests
 {
-    /// <summary>The reading jobs of the hosted service and PPCWCFService's own, on data each test writes.</summary>
+    /// <summary>The reading operations of the hosted service and PPCWCFService's own, on data each test writes.</summary>
     [Collection("Database")]
     public class ServiceReadingTests
     {
@@ -217,8 +218,8 @@ namespace BackEnd.Tests
         public void GetSettings_GivesTheUsersPermissionsAndTheSettings()
         {
             int group = Insert("INSERT INTO USER_GROUP (USER_GROUP_NAME_VC) VALUES (@p0)", tag);
-            foreach (int permission in new[] { 951, 953, 303 })
-                Sql("INSERT INTO PERMISSION_OF_USER_GROUP (USER_GROUP_ID, PERMISSION_ID) VALUES (@p0, @p1)", group, permission);
+            foreach (var permission in new[] { PermissionConstant.PPCCan_PayoffFacture, PermissionConstant.PPCCan_PrintFacture, PermissionConstant.CanChangeFactureTable })
+                Sql("INSERT INTO PERMISSION_OF_USER_GROUP (USER_GROUP_ID, PERMISSION_ID) VALUES (@p0, @p1)", group, (int)permission);
             int user = User(tag, group);
             WithSetting(PostSymbolsEnum.AppNameForPPC, "R" + tag, () => WithSetting(PostSymbolsEnum.EnableMultiPriceForWares, "yes", () =>
             {
