@@ -188,9 +188,9 @@ partial class Engine
                 NonQuery("DROP TABLE IF EXISTS temp." + Id(dt.Body.VariableName.Value));
                 CreateTable(dt.Body.VariableName.Value, dt.Body.Definition, true); break;
             case SetVariableStatement sv:
-                var sv1 = C.Vars.TryGetValue(sv.Variable.Name, out var x) ? x : throw new SqlErr(137, $"Must declare the scalar variable \"{sv.Variable.Name}\".");
+                var variable = C.Vars.TryGetValue(sv.Variable.Name, out var declared) ? declared : throw new SqlErr(137, $"Must declare the scalar variable \"{sv.Variable.Name}\".");
                 if (sv.AssignmentKind != AssignmentKind.Equals) throw new NotSupportedException("compound assignment");
-                sv1.V = Funcs.Conv(sv1.T, Eval(sv.Expression)); break;
+                variable.V = Funcs.Conv(variable.T, Eval(sv.Expression)); break;
             case SelectStatement s: Select(s); break;
             case InsertStatement or UpdateStatement or DeleteStatement:
                 var n = NonQuery(Dml(st));
