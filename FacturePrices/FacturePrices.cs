@@ -495,14 +495,14 @@ namespace FacturePrices
             // The extra and delivery payments may be NULL and then count as 0, as in the in-memory
             // breakdown; the other columns are cast straight to int.
             return new FacturePrices((int)dt.Rows[0]["FACTURE_WARE_TOTAL_PRICE_IN"],
-                                                            (int)dt.Rows[0]["FACTURE_DESCRIPTIION_TOTAL_PRICE_IN"],
-                                                            dt.Rows[0]["FACTURE_EXTRA_PAYMENT_IN"] != DBNull.Value ? (int)dt.Rows[0]["FACTURE_EXTRA_PAYMENT_IN"] : 0,
-                                                            (int)dt.Rows[0]["FACTURE_SERVICE_TAX_PRICE_IN"],
-                                                            dt.Rows[0]["FACTURE_DELIVERY_PAYMENT_IN"] != DBNull.Value ? (int)dt.Rows[0]["FACTURE_DELIVERY_PAYMENT_IN"] : 0,
-                                                            (int)dt.Rows[0]["FACTURE_DAMPING_PRICE_IN"],
-                                                            (int)dt.Rows[0]["FACTURE_TAX_PRICE_IN"],
-                                                            (int)dt.Rows[0]["FACTURE_TOTAL_PRICE_IN"],
-                                                            (int)dt.Rows[0]["FACTURE_PRICE_ROUND_AMOUNT_IN"]);
+                                     (int)dt.Rows[0]["FACTURE_DESCRIPTIION_TOTAL_PRICE_IN"],
+                                     dt.Rows[0]["FACTURE_EXTRA_PAYMENT_IN"] != DBNull.Value ? (int)dt.Rows[0]["FACTURE_EXTRA_PAYMENT_IN"] : 0,
+                                     (int)dt.Rows[0]["FACTURE_SERVICE_TAX_PRICE_IN"],
+                                     dt.Rows[0]["FACTURE_DELIVERY_PAYMENT_IN"] != DBNull.Value ? (int)dt.Rows[0]["FACTURE_DELIVERY_PAYMENT_IN"] : 0,
+                                     (int)dt.Rows[0]["FACTURE_DAMPING_PRICE_IN"],
+                                     (int)dt.Rows[0]["FACTURE_TAX_PRICE_IN"],
+                                     (int)dt.Rows[0]["FACTURE_TOTAL_PRICE_IN"],
+                                     (int)dt.Rows[0]["FACTURE_PRICE_ROUND_AMOUNT_IN"]);
         }
     }
 }
